@@ -1,0 +1,18 @@
+namespace DaltaVia.Interface
+{
+	/// <summary>
+	/// This class holds no state.
+	/// </summary>
+	public class DaltaViaInterface
+	{
+		#region Private variables
+		
+		#endregion
+
+		#region Constructor
+		public DaltaViaInterface()
+		{
+		}
+		#endregion
+	}
+}

@@ -7,6 +7,7 @@ using Microsoft.Samples.DirectX.UtilityToolkit;
 
 using DaltaVia.Game;
 using DaltaVia.GUI;
+using MainMenu = DaltaVia.GUI.MainMenu;
 
 namespace DaltaVia
 {
@@ -151,7 +152,7 @@ namespace DaltaVia
 							mMainMenu.DeviceUserFinalize();
 							mMainMenu = null;
 						}
-						mGameRenderer = new GameRenderer(mFramework, this, @"Data\Levels\Demolevel\");
+						mGameRenderer = new GameRenderer(mFramework, this, @"Data/Levels/Demolevel/");
 						// Once a device already exists, a new renderer missed its create event, so
 						// it is handed the device and the environment is reset to fire the reset
 						// events again.

@@ -1,6 +1,5 @@
 using DaltaVia;
 using DaltaVia.Helpers;
-using DaltaVia.FileFormats;
 
 namespace DaltaVia
 {

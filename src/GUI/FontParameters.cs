@@ -206,8 +206,8 @@ namespace DaltaVia.GUI
 		{
 			// This reads the file and writes it back in place, which rewrites it in the writer's
 			// indented layout.
-			FontParameters fp = new FontParameters("Data\\GUI\\MainMenu\\TitleFont.xml");
-			fp.SaveToFile("Data\\GUI\\MainMenu\\TitleFont.xml");
+			FontParameters fp = new FontParameters("Data/GUI/MainMenu/TitleFont.xml");
+			fp.SaveToFile("Data/GUI/MainMenu/TitleFont.xml");
 		}
 	} // end of class
 } // end of namespace

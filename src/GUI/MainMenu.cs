@@ -181,7 +181,7 @@ namespace DaltaVia.GUI
 
 
 			// Load parameters
-			mParameters = new MainMenuParameters("Data\\GUI\\MainMenu.xml");
+			mParameters = new MainMenuParameters("Data/GUI/MainMenu.xml");
 
 			// Initialize Debugging
 			this.mDebugOutput = new DebugOutput(this.mFramework);

@@ -4,7 +4,6 @@ using Microsoft.DirectX.Direct3D;
 using Microsoft.Samples.DirectX.UtilityToolkit;
 
 using DaltaVia.Managers;
-using DaltaVia.Configuration;
 using DaltaVia.Game;
 using DaltaVia.Helpers;
 using DaltaVia.Terrain;
@@ -76,7 +75,7 @@ namespace DaltaVia.Objects
         obj.Attributes = new ObjectAttributes();
         ShaderFlags flags = 0;
         EffectManager eMgr = EffectManager.GetInstance(mFramework);
-        obj.RenderEffect = eMgr.CreateEffect(mDevice, "Objects\\gouraud.fx", null, flags);
+        obj.RenderEffect = eMgr.CreateEffect(mDevice, "Objects/gouraud.fx", null, flags);
 
         mStaticObjects.Add(obj);
         return obj;
@@ -194,7 +193,7 @@ namespace DaltaVia.Objects
 
       float newRadius = obj.ModelData.SphereRadius * obj.Attributes.Scaling.X;
 
-      if (mFrustum.CullSphere(vNewCenter3, newRadius) == ViewFrustum.Visibility.Invisible)
+      if (mFrustum.CullSphere(vNewCenter3, newRadius) == ViewFrustum.Visibility.NotVisible)
       {
         obj.Attributes.IsVisible = false;
       }

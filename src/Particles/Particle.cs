@@ -10,7 +10,6 @@ using System.Configuration.Assemblies;
 using DaltaVia.Helpers;
 using DaltaVia.Game;
 using DaltaVia.Managers;
-using DaltaVia.Configuration;
 
 namespace DaltaVia.Particles
 {

@@ -9,7 +9,6 @@ using Microsoft.Samples.DirectX.UtilityToolkit;
 
 using DaltaVia.Helpers;
 using DaltaVia.Managers;
-using DaltaVia.Configuration;
 
 namespace DaltaVia.Particles
 {

@@ -356,7 +356,7 @@ namespace DaltaVia.Skydome
 
             ShaderFlags flags = ShaderFlags.None;
 
-            mEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Skydome\\Skydome.fx", null, flags);
+            mEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Skydome/Skydome.fx", null, flags);
 
             mVertexDeclaration = new VertexDeclaration(mDevice, SkydomeVertex.VertexElements);
 

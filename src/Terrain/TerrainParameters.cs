@@ -436,8 +436,8 @@ namespace DaltaVia.Terrain
         private static void Main() 
         {
 
-            TerrainParameters p = new TerrainParameters("Data\\Levels\\Demolevel\\Terrain\\Terrain.xml");
-            p.SaveToFile("Data\\Levels\\Demolevel\\Terrain\\Terrain.xml");
+            TerrainParameters p = new TerrainParameters("Data/Levels/Demolevel/Terrain/Terrain.xml");
+            p.SaveToFile("Data/Levels/Demolevel/Terrain/Terrain.xml");
         }
     }
 }

@@ -404,8 +404,8 @@ namespace DaltaVia.Terrain
 			macro[2].Definition = String.Format("{0}", mShadowMapOffset);
 			ShaderFlags flags = (ShaderFlags)0;
 			
-			mSimpleEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Terrain\\Terrain.fx", null, flags);
-			mPRTEffect = EffectManager.GetInstance(mFramework).CreateEffect(device, "PRT\\PRTTerrain.fx", macro, flags);
+			mSimpleEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Terrain/Terrain.fx", null, flags);
+			mPRTEffect = EffectManager.GetInstance(mFramework).CreateEffect(device, "PRT/PRTTerrain.fx", macro, flags);
 			
 			// Clip plane y = waterHeight - 0.5 clips geometry just below the water line, which the
 			// reflection passes need; it uses the water height current at load time only.
@@ -873,7 +873,7 @@ namespace DaltaVia.Terrain
 		{
 			for(int i = 0; i < mTerrainTiles.Length; i++)
 			{
-				if(frustum.CullAABB(mTerrainTiles[i].TileBoundingBox) == Containment.Disjoint)
+				if(frustum.CullAABB(mTerrainTiles[i].TileBoundingBox) == ViewFrustum.Visibility.NotVisible)
 				{
 					mTerrainTiles[i].IsVisible = false;
 				}

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.Samples.DirectX.UtilityToolkit;
 using DaltaVia.Helpers;

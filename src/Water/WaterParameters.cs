@@ -366,8 +366,8 @@ namespace DaltaVia.Water
 		private static void Main()
 		{
 			// Loads the demo level's water file and saves it over the same path.
-			WaterParameters waterParams = new WaterParameters("Data\\Levels\\Demolevel\\Water\\Water.xml");
-			waterParams.SaveToFile("Data\\Levels\\Demolevel\\Water\\Water.xml");
+			WaterParameters waterParams = new WaterParameters("Data/Levels/Demolevel/Water/Water.xml");
+			waterParams.SaveToFile("Data/Levels/Demolevel/Water/Water.xml");
 		}
 		#endregion
 	}

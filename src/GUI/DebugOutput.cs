@@ -27,6 +27,10 @@ namespace DaltaVia.GUI
 		private Vector3 mCameraLookAt							= new Vector3();
 		private float mBloomExposureLevel						= 0.0f;
 
+		public DebugOutput(Framework framework) : base(framework)
+		{
+		}
+
 		#region Public properties
 		/// <summary>
 		/// Current triangle count of the scene

@@ -208,6 +208,168 @@ namespace DaltaVia.GUI
 			textReader = null;
 		}
 
+		/// <summary>
+		/// Reads the title section; the reader is left on its end tag.
+		/// </summary>
+		private void ReadTitle(XmlTextReader textReader)
+		{
+			int level = 0;
+			string elementName = "";
+
+			while (textReader.Read())
+			{
+				switch (textReader.NodeType)
+				{
+					case XmlNodeType.Element:
+						elementName = textReader.Name;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!textReader.IsEmptyElement)
+							level++;
+						break;
+					case XmlNodeType.Text:
+						switch (elementName)
+						{
+							case cTitleString:
+								mTitleString = textReader.Value;
+								break;
+							case cTitleFontName:
+								mTitleFont = new FontParameters(textReader.Value);
+								break;
+							case cTitlePosX:
+								mTitlePos.X = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cTitlePosY:
+								mTitlePos.Y = XmlConvert.ToInt32(textReader.Value);
+								break;
+						}
+						break;
+					case XmlNodeType.EndElement:
+						level--;
+						break;
+				}
+
+				if (level < 0)
+					return;
+			}
+		}
+
+		/// <summary>
+		/// Reads the subtitle section; the reader is left on its end tag.
+		/// </summary>
+		private void ReadSubtitle(XmlTextReader textReader)
+		{
+			int level = 0;
+			string elementName = "";
+
+			while (textReader.Read())
+			{
+				switch (textReader.NodeType)
+				{
+					case XmlNodeType.Element:
+						elementName = textReader.Name;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!textReader.IsEmptyElement)
+							level++;
+						break;
+					case XmlNodeType.Text:
+						switch (elementName)
+						{
+							case cSubtitleString:
+								mSubtitleString = textReader.Value;
+								break;
+							case cSubtitleFontName:
+								mSubtitleFont = new FontParameters(textReader.Value);
+								break;
+							case cSubtitlePosX:
+								mSubtitlePos.X = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cSubtitlePosY:
+								mSubtitlePos.Y = XmlConvert.ToInt32(textReader.Value);
+								break;
+						}
+						break;
+					case XmlNodeType.EndElement:
+						level--;
+						break;
+				}
+
+				if (level < 0)
+					return;
+			}
+		}
+
+		/// <summary>
+		/// Reads the menu section; the reader is left on its end tag.
+		/// </summary>
+		private void ReadMenu(XmlTextReader textReader)
+		{
+			int level = 0;
+			string elementName = "";
+
+			while (textReader.Read())
+			{
+				switch (textReader.NodeType)
+				{
+					case XmlNodeType.Element:
+						elementName = textReader.Name;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!textReader.IsEmptyElement)
+							level++;
+						break;
+					case XmlNodeType.Text:
+						switch (elementName)
+						{
+							case cMenuCampaignString:
+								mCampaignString = textReader.Value;
+								break;
+							case cMenuSkirmishString:
+								mSkirmishString = textReader.Value;
+								break;
+							case cMenuOptionsString:
+								mOptionsString = textReader.Value;
+								break;
+							case cMenuDemoString:
+								mDemoString = textReader.Value;
+								break;
+							case cMenuExitString:
+								mExitString = textReader.Value;
+								break;
+							case cMenuCampaignShortcut:
+								mCampaignShortcut = textReader.Value;
+								break;
+							case cMenuSkirmishShortcut:
+								mSkirmishShortcut = textReader.Value;
+								break;
+							case cMenuOptionsShortcut:
+								mOptionsShortcut = textReader.Value;
+								break;
+							case cMenuDemoShortcut:
+								mDemoShortcut = textReader.Value;
+								break;
+							case cMenuExitShortcut:
+								mExitShortcut = textReader.Value;
+								break;
+							case cMenuFontName:
+								mMenuFont = new FontParameters(textReader.Value);
+								break;
+							case cMenuPosX:
+								mMenuPos.X = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cMenuPosY:
+								mMenuPos.Y = XmlConvert.ToInt32(textReader.Value);
+								break;
+						}
+						break;
+					case XmlNodeType.EndElement:
+						level--;
+						break;
+				}
+
+				if (level < 0)
+					return;
+			}
+		}
+
 		public void SaveToFile(string fileName)
 		{
 			// Set up Xml writer
@@ -223,7 +385,7 @@ namespace DaltaVia.GUI
 			textWriter.WriteElementString(cTitleString, mTitleString);
             // Font paths are written as these fixed files, not as whatever file the loaded data
             // named.
-            textWriter.WriteElementString(cTitleFontName, @"Data\GUI\MainMenu\TitleFont.xml");
+            textWriter.WriteElementString(cTitleFontName, @"Data/GUI/MainMenu/TitleFont.xml");
 			textWriter.WriteElementString(cTitlePosX, XmlConvert.ToString(mTitlePos.X));
 			textWriter.WriteElementString(cTitlePosY, XmlConvert.ToString(mTitlePos.Y));
             textWriter.WriteEndElement();
@@ -231,9 +393,9 @@ namespace DaltaVia.GUI
             // Subtitle
             textWriter.WriteStartElement(cSubtitle);
             textWriter.WriteElementString(cSubtitleString, mSubtitleString);
-            textWriter.WriteElementString(cSubtitleFontName, @"Data\GUI\MainMenu\SubtitleFont.xml");
-            textWriter.WriteElementString(cSubtitlePosX, XmlConvert.ToString(mTitlePos.X));
-            textWriter.WriteElementString(cSubtitlePosY, XmlConvert.ToString(mTitlePos.Y));
+            textWriter.WriteElementString(cSubtitleFontName, @"Data/GUI/MainMenu/SubtitleFont.xml");
+            textWriter.WriteElementString(cSubtitlePosX, XmlConvert.ToString(mSubtitlePos.X));
+            textWriter.WriteElementString(cSubtitlePosY, XmlConvert.ToString(mSubtitlePos.Y));
 			textWriter.WriteEndElement();
 			
 			// Menu
@@ -252,7 +414,7 @@ namespace DaltaVia.GUI
 			textWriter.WriteElementString(cMenuExitShortcut, mExitShortcut);
 
 			// This is written inside the menu element, matching where the reader looks for it.
-			textWriter.WriteElementString(cMenuFontName, @"Data\GUI\MainMenu\MenuFont.xml");
+			textWriter.WriteElementString(cMenuFontName, @"Data/GUI/MainMenu/MenuFont.xml");
 
 			textWriter.WriteElementString(cMenuPosX, XmlConvert.ToString(mMenuPos.X));
 			textWriter.WriteElementString(cMenuPosY, XmlConvert.ToString(mMenuPos.Y));
@@ -275,8 +437,8 @@ namespace DaltaVia.GUI
 		{
 			// Loading and saving the same file rewrites it with every element present, in the
 			// writer's order.
-			MainMenuParameters mmp = new MainMenuParameters("Data\\GUI\\MainMenu.xml");
-			mmp.SaveToFile("Data\\GUI\\MainMenu.xml");
+			MainMenuParameters mmp = new MainMenuParameters("Data/GUI/MainMenu.xml");
+			mmp.SaveToFile("Data/GUI/MainMenu.xml");
 		}
 	} // end of class
 } // end of namespace

@@ -111,6 +111,62 @@ namespace DaltaVia.Game
 		}
 		
 		/// <summary>
+		/// Reads one control point; the reader stands on its start tag and is left on its end tag.
+		/// </summary>
+		private void ReadControlPoint(XmlTextReader reader)
+		{
+			int level = 0;
+			string elementName = "";
+			ControlPoint newPoint = new ControlPoint();
+			newPoint.speed = 1.0f;
+
+			while(reader.Read())
+			{
+				switch(reader.NodeType)
+				{
+					case XmlNodeType.Element:
+						elementName = reader.Name;
+						level++;
+						break;
+					case XmlNodeType.Text:
+						switch(elementName)
+						{
+							case cPositionX:
+								newPoint.position.X = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cPositionY:
+								newPoint.position.Y = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cPositionZ:
+								newPoint.position.Z = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cLookAtX:
+								newPoint.lookAt.X = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cLookAtY:
+								newPoint.lookAt.Y = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cLookAtZ:
+								newPoint.lookAt.Z = XmlConvert.ToSingle(reader.Value);
+								break;
+							case cSpeed:
+								newPoint.speed = XmlConvert.ToSingle(reader.Value);
+								break;
+						}
+						break;
+					case XmlNodeType.EndElement:
+						level--;
+						break;
+				}
+
+				if(level < 0)
+					break;
+			}
+
+			mControlPoints.Add(newPoint);
+		}
+
+		/// <summary>
 		/// Saves the camera control points to an xml file.
 		/// </summary>
 		/// <param name="fileName">Name of an xml file</param>
@@ -152,5 +208,16 @@ namespace DaltaVia.Game
 			writer.Close();
 			writer = null;
 		}
+	}
+
+	/// <summary>
+	/// One point of the camera path: where the camera is, where it looks, and how fast it moves on
+	/// (-1 cuts straight to the next point).
+	/// </summary>
+	public struct ControlPoint
+	{
+		public Vector3 position;
+		public Vector3 lookAt;
+		public float speed;
 	}
 }

@@ -17,7 +17,6 @@ using DaltaVia.GUI;
 using DaltaVia.Objects;
 using DaltaVia.Particles;
 using DaltaVia.PRT;
-using DaltaVia.Matrices;
 
 namespace DaltaVia.Game
 {
@@ -136,22 +135,22 @@ namespace DaltaVia.Game
             /**
              * terrain renderer
              */
-            mTerrainRenderer = new TerrainRenderer(framework, mGameCamera, mLevelPath + @"Terrain\");
+            mTerrainRenderer = new TerrainRenderer(framework, mGameCamera, mLevelPath + @"Terrain/");
 
             /**
              * water renderer
              */
-            mWaterRenderer = new WaterRenderer(framework, mGameCamera, mLevelPath + @"Water\");
+            mWaterRenderer = new WaterRenderer(framework, mGameCamera, mLevelPath + @"Water/");
 
             /*
              * skydome renderer
              */
-            mSkydomeRenderer = new SkydomeRenderer(framework, mGameCamera, mLevelPath + @"Skydome\", mWaterRenderer.WaterHeight, mWaterRenderer.WaterWidth / 2.0f);
+            mSkydomeRenderer = new SkydomeRenderer(framework, mGameCamera, mLevelPath + @"Skydome/", mWaterRenderer.WaterHeight, mWaterRenderer.WaterWidth / 2.0f);
 
             /*
              * particle effects
              */
-            mParticleRenderer = new ParticleRenderer(framework, mGameCamera, mLevelPath + @"Particles\");
+            mParticleRenderer = new ParticleRenderer(framework, mGameCamera, mLevelPath + @"Particles/");
 
             /*
              * Post-Process manager
@@ -161,7 +160,7 @@ namespace DaltaVia.Game
             /*
              * Static rendering objects
              */
-            mStaticObjectsRenderer = new StaticObjectsRenderer(framework, mGameCamera, mLevelPath + @"Models\");
+            mStaticObjectsRenderer = new StaticObjectsRenderer(framework, mGameCamera, mLevelPath + @"Models/");
             // The height map and terrain parameters exist only once the terrain renderer is
             // constructed, so object and particle setup must follow it.
             mStaticObjectsRenderer.HeightMap = mTerrainRenderer.HeightMap; // must be passed for correct object placement
@@ -588,7 +587,7 @@ namespace DaltaVia.Game
             // create combine effect
             ShaderFlags shaderFlags = ShaderFlags.None;
             // The bloom effect is created once per device, not per reset.
-            mBloomEffect = EffectManager.GetInstance(mFramework).CreateEffect(device, @"PostProcess\Bloom.fx", null, shaderFlags);
+            mBloomEffect = EffectManager.GetInstance(mFramework).CreateEffect(device, @"PostProcess/Bloom.fx", null, shaderFlags);
 
             if (callSubRenderers)
             {
@@ -773,7 +772,7 @@ namespace DaltaVia.Game
             try
             {
                 // The music file name is fixed under the level's Music folder.
-                result = mFMODSystem.createSound(mLevelPath + @"Music\civ4.mp3", FMOD.MODE.HARDWARE, ref mFMODMusic);
+                result = mFMODSystem.createSound(mLevelPath + @"Music/civ4.mp3", FMOD.MODE.HARDWARE, ref mFMODMusic);
                 FMOD_ERRCHECK(result);
 
                 // With looping off, the music plays once; Update starts it on the first frame.
@@ -932,6 +931,7 @@ namespace DaltaVia.Game
                     mBloomExposureLevel = 0.0f;
                     // restart
                     mGameStateHandler.gameState = GameStates.Exit;
+                    return;
                 }
                 else if (mDemoTimer >= mLevelParameters.mBloomFadeInTime && mDemoTimer <= mLevelParameters.mBloomFadeInTime + mLevelParameters.mBloomFadeInDuration)
                 {

@@ -87,6 +87,14 @@ namespace DaltaVia.Objects{
 		}
 
 		/// <summary>
+		/// Scales the object by the same factor on all three axes.
+		/// </summary>
+		public void SetUniformScale(float scale){
+			scaling = new Vector3(scale, scale, scale);
+			UpdateMatrices();
+		}
+
+		/// <summary>
 		/// Updates all matrices after a value has changed.
 		/// </summary>
 		void UpdateMatrices(){

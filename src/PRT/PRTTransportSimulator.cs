@@ -6,6 +6,18 @@ using Microsoft.DirectX;
 
 namespace DaltaVia.PRT
 {
+	/// <summary>
+	/// A sample direction on the unit sphere with its spherical angles (theta from the Z axis) and
+	/// the values of the SH basis functions there, indexed l*(l+1)+m.
+	/// </summary>
+	public struct SHSample
+	{
+		public double Theta;
+		public double Phi;
+		public Vector3 Direction;
+		public float[] Coefficients;
+	}
+
 	public partial class PRTTransportSimulator
 	{
 		private int mNumBands;
@@ -108,6 +120,122 @@ namespace DaltaVia.PRT
 		{
 			for ( int i=0; i<prtObjects.Length; i++ )
 				AddPRTObject( prtObjects[i] );
+		}
+
+		/// <summary>
+		/// Stratified samples: one jittered point in each cell of the sqrtNumSamples grid over the
+		/// unit square, mapped to a uniform distribution on the sphere.
+		/// </summary>
+		private void GenerateSamples()
+		{
+			Random random = new Random();
+			mSamples = new SHSample[mNumSamples];
+
+			for ( int a=0; a<mSqrtNumSamples; a++ )
+			{
+				for ( int b=0; b<mSqrtNumSamples; b++ )
+				{
+					int i = a * mSqrtNumSamples + b;
+					double x = ( a + random.NextDouble() ) / mSqrtNumSamples;
+					double y = ( b + random.NextDouble() ) / mSqrtNumSamples;
+
+					mSamples[i].Theta = 2.0 * Math.Acos( Math.Sqrt( 1.0 - x ) );
+					mSamples[i].Phi = 2.0 * Math.PI * y;
+					mSamples[i].Direction = new Vector3( (float) ( Math.Sin( mSamples[i].Theta ) * Math.Cos( mSamples[i].Phi ) ),
+						(float) ( Math.Sin( mSamples[i].Theta ) * Math.Sin( mSamples[i].Phi ) ), (float) Math.Cos( mSamples[i].Theta ) );
+
+					mSamples[i].Coefficients = new float[mNumCoefficients];
+					for ( int l=0; l<mNumBands; l++ )
+						for ( int m=-l; m<=l; m++ )
+							mSamples[i].Coefficients[ l*(l+1)+m ] = SH( l, m, mSamples[i].Theta, mSamples[i].Phi );
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gives every vertex of every added object its diffuse transfer coefficients: read from the
+		/// object's file when it matches, else the cosine-weighted visibility projected onto the SH
+		/// basis (rays of shadow receivers start epsilon along the normal), then written to the file.
+		/// </summary>
+		public void CalculateDiffuseTransfer()
+		{
+			float weight = 4.0f * (float) Math.PI / mNumSamples;
+
+			foreach ( PRTObject prtObject in mObjects )
+			{
+				if ( prtObject.ReadCoefficientsFromFile( mNumCoefficients ) )
+					continue;
+
+				PRTSimulatorVertex[] vertices = prtObject.Vertices;
+				System.Console.WriteLine( "simulating transfer for {0} vertices...", vertices.Length );
+
+				for ( int i=0; i<vertices.Length; i++ )
+				{
+					float[] coefficients = new float[mNumCoefficients];
+					Vector3 rayStart = vertices[i].Position + vertices[i].Normal * mEpsilon;
+
+					for ( int j=0; j<mNumSamples; j++ )
+					{
+						float cosine = Vector3.Dot( vertices[i].Normal, mSamples[j].Direction );
+
+						if ( cosine > 0 && ( ! prtObject.IsShadowReceiver || ! IsSelfShadowing( rayStart, mSamples[j].Direction ) ) )
+						{
+							for ( int k=0; k<mNumCoefficients; k++ )
+								coefficients[k] += cosine * mSamples[j].Coefficients[k];
+						}
+					}
+
+					for ( int k=0; k<mNumCoefficients; k++ )
+						coefficients[k] *= weight;
+
+					vertices[i].Coefficients = coefficients;
+				}
+
+				prtObject.WriteCoefficientsToFile();
+			}
+		}
+
+		/// <summary>
+		/// Projects the light's LightFunc (lobed about the Z axis) onto the SH basis. ShadowBrightness
+		/// is the darkest vertex's brightness compared to the brightest one's; with normalize the
+		/// ScaleFactor brings the brightest vertex to the given scaleFactor. Call it after
+		/// CalculateDiffuseTransfer.
+		/// </summary>
+		public SHLight CreateSHLight( float maxTheta, ColorValue lightColor, float scaleFactor, float scaleStep,
+			float rotationStep, float lightFuncInRadius, float lightFuncOutRadius, bool normalize )
+		{
+			SHLight light = new SHLight( mNumBands, maxTheta, lightColor, scaleFactor, scaleStep, rotationStep,
+				lightFuncInRadius, lightFuncOutRadius );
+			float weight = 4.0f * (float) Math.PI / mNumSamples;
+
+			for ( int i=0; i<mNumSamples; i++ )
+			{
+				float value = light.LightFunc( (float) mSamples[i].Theta ) * weight;
+				for ( int k=0; k<mNumCoefficients; k++ )
+					light.Coefficients[k] += value * mSamples[i].Coefficients[k];
+			}
+
+			float minBrightness = float.MaxValue;
+			float maxBrightness = 0;
+			foreach ( PRTObject prtObject in mObjects )
+			{
+				for ( int i=0; i<prtObject.Vertices.Length; i++ )
+				{
+					float brightness = CalcTestVertexBrightness( light, prtObject.Vertices[i] );
+					minBrightness = Math.Min( minBrightness, brightness );
+					maxBrightness = Math.Max( maxBrightness, brightness );
+				}
+			}
+
+			if ( maxBrightness > 0 )
+			{
+				if ( normalize )
+					light.ScaleFactor = scaleFactor / maxBrightness;
+				light.ShadowBrightness = Math.Max( minBrightness, 0 ) / maxBrightness;
+			}
+			light.ShadowColor = ColorOperator.Scale( light.LightColor, light.ShadowBrightness );
+
+			return light;
 		}
 
 		/// <summary>

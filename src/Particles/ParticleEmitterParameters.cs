@@ -57,13 +57,66 @@ namespace DaltaVia.Particles
       reader.Close();
       reader = null;
     }
+    /// <summary>
+    /// Reads the children of a particleEmitter element into the fields; the colour channels are
+    /// 0 to 255, alpha 255 when left out. The reader is left on the emitter's end tag.
+    /// </summary>
+    private void ReadEmitter(XmlTextReader reader)
+    {
+      int nestLevel = 0;
+      string tag = "";
+      int a = 255, r = 0, g = 0, b = 0;
+
+      while (reader.Read())
+      {
+        switch (reader.NodeType)
+        {
+          case XmlNodeType.Element:
+            tag = reader.Name;
+            nestLevel++;
+            break;
+          case XmlNodeType.Text:
+            switch (tag)
+            {
+              case "count": Count = XmlConvert.ToInt32(reader.Value); break;
+              case "velocityFromX": VelocityFrom.X = XmlConvert.ToSingle(reader.Value); break;
+              case "velocityFromY": VelocityFrom.Y = XmlConvert.ToSingle(reader.Value); break;
+              case "velocityFromZ": VelocityFrom.Z = XmlConvert.ToSingle(reader.Value); break;
+              case "velocityToX": VelocityTo.X = XmlConvert.ToSingle(reader.Value); break;
+              case "velocityToY": VelocityTo.Y = XmlConvert.ToSingle(reader.Value); break;
+              case "velocityToZ": VelocityTo.Z = XmlConvert.ToSingle(reader.Value); break;
+              case "startFrom": StartFrom = XmlConvert.ToSingle(reader.Value); break;
+              case "startTo": StartTo = XmlConvert.ToSingle(reader.Value); break;
+              case "lifeFrom": LifeFrom = XmlConvert.ToSingle(reader.Value); break;
+              case "lifeTo": LifeTo = XmlConvert.ToSingle(reader.Value); break;
+              case "fadeOutPercent": FadeOutPercent = XmlConvert.ToSingle(reader.Value); break;
+              case "nrRepeats": NrRepeats = XmlConvert.ToInt32(reader.Value); break;
+              case "size": Size = XmlConvert.ToSingle(reader.Value); break;
+              case "textureName": TextureName = reader.Value; break;
+              case "blendMode": BlendMode = reader.Value; break;
+              case "diffuseA": a = XmlConvert.ToInt32(reader.Value); break;
+              case "diffuseR": r = XmlConvert.ToInt32(reader.Value); break;
+              case "diffuseG": g = XmlConvert.ToInt32(reader.Value); break;
+              case "diffuseB": b = XmlConvert.ToInt32(reader.Value); break;
+            }
+            break;
+          case XmlNodeType.EndElement:
+            nestLevel--;
+            break;
+        }
+
+        if (nestLevel < 0) break;
+      }
+
+      DiffuseColor = Color.FromArgb(a, r, g, b);
+    }
     public void SaveToFile(string fileName)
     {
       System.Console.WriteLine("Save not implemented");
     }
     private static void Main()
     {
-      ParticleEmitterParameters emitter = new ParticleEmitterParameters("Data\\Levels\\Demolevel\\Particles\\test.xml");
+      ParticleEmitterParameters emitter = new ParticleEmitterParameters("Data/Levels/Demolevel/Particles/test.xml");
     }
   } //class
 } //namespace

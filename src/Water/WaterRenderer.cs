@@ -9,6 +9,7 @@ using DaltaVia;
 using DaltaVia.Terrain;
 using DaltaVia.Helpers;
 using DaltaVia.Game;
+using DaltaVia.Managers;
 
 namespace DaltaVia.Water
 {
@@ -195,6 +196,30 @@ namespace DaltaVia.Water
 				mVertexDeclaration.Dispose();
 				mVertexDeclaration = null;
 			}
+		}
+
+		public override void UseCreatedDevice(Device device)
+		{
+			mDevice = device;
+
+			// Width by Width vertices, two triangles per grid cell.
+			mNrVertices = mParameters.Width * mParameters.Width;
+			mNrFaces = (mParameters.Width - 1) * (mParameters.Width - 1) * 2;
+			mNrIndices = mNrFaces * 3;
+			mIndices = new int[mNrIndices];
+			mVertices = new Vertex[mNrVertices];
+
+			// The noise cube must exist before the first UpdateVertexBuffer reads it.
+			GenerateNoise();
+			CreateNoiseCube();
+
+			CreateIndexBuffer();
+			CreateVertexBuffer();
+			mVertexDeclaration = new VertexDeclaration(mDevice, Vertex.VertexElements);
+
+			ShaderFlags flags = ShaderFlags.None;
+			mEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Water/Water.fx", null, flags);
+			mWaveTexture = TextureManager.GetInstance(mFramework).LoadTexture(mDevice, mWaterPath + mParameters.WaveTexture);
 		}
 		#endregion
 		#region Everything related to the water itself

@@ -79,7 +79,6 @@ namespace Microsoft.DirectX.Direct3D
 		public Blend DestinationBlend = Blend.Zero;
 		public Cull CullMode = Cull.CounterClockwise;
 		public bool ZBufferWriteEnable = true;
-		public bool ZBufferEnable = true;
 		public bool Lighting = true;
 		public bool PointSpriteEnable;
 		public bool PointScaleEnable;
@@ -88,7 +87,6 @@ namespace Microsoft.DirectX.Direct3D
 		public float PointScaleA = 1.0f;
 		public float PointScaleB;
 		public float PointScaleC;
-		public FillMode FillMode = FillMode.Solid;
 	}
 
 	/// <summary>Device.Transform: the fixed-function matrices; they are only kept.</summary>
@@ -102,11 +100,9 @@ namespace Microsoft.DirectX.Direct3D
 	public class Device : IDisposable
 	{
 		private readonly Control mRenderWindow;
-		private PresentParameters mPresentParameters;
 		private Bitmap mBackBufferBitmap;
 		private readonly Surface mBackBuffer;
 		private Surface mRenderTarget;
-		private readonly Caps mCaps;
 		private readonly RenderStates mRenderState = new RenderStates();
 		private readonly Transforms mTransform = new Transforms();
 		private readonly VertexBuffer[] mStreams = new VertexBuffer[16];
@@ -119,9 +115,8 @@ namespace Microsoft.DirectX.Direct3D
 			if (presentationParameters == null || presentationParameters.Length == 0 || presentationParameters[0] == null)
 				throw new ArgumentException("No presentation parameters.", "presentationParameters");
 			mRenderWindow = renderWindow;
-			mCaps = Manager.GetDeviceCaps(adapter, deviceType);
 			BehaviorFlags = behaviorFlags;
-			mBackBuffer = new Surface(this, new SurfaceDescription(), true);
+			mBackBuffer = new Surface(this, new SurfaceDescription());
 			CreateBackBuffer(presentationParameters[0]);
 			mRenderTarget = mBackBuffer;
 		}
@@ -140,7 +135,6 @@ namespace Microsoft.DirectX.Direct3D
 			pp.BackBufferWidth = own.BackBufferWidth;
 			pp.BackBufferHeight = own.BackBufferHeight;
 			pp.BackBufferFormat = own.BackBufferFormat;
-			mPresentParameters = own;
 
 			Bitmap old = mBackBufferBitmap;
 			mBackBufferBitmap = new Bitmap(own.BackBufferWidth, own.BackBufferHeight);
@@ -163,16 +157,9 @@ namespace Microsoft.DirectX.Direct3D
 		/// <summary>The back buffer: a bitmap of BackBufferWidth x BackBufferHeight.</summary>
 		public Bitmap BackBufferBitmap { get { return mBackBufferBitmap; } }
 
-		/// <summary>A copy of the presentation parameters in use (sizes filled in).</summary>
-		public PresentParameters PresentationParameters { get { return new PresentParameters(mPresentParameters); } }
-
-		public Caps DeviceCaps { get { return mCaps; } }
-
 		public RenderStates RenderState { get { return mRenderState; } }
 
 		public Transforms Transform { get { return mTransform; } }
-
-		public bool Disposed { get { return mDisposed; } }
 
 		/// <summary>Recreates the back buffer with the new size; the back buffer becomes the render target.</summary>
 		public void Reset(params PresentParameters[] presentationParameters)
@@ -203,11 +190,6 @@ namespace Microsoft.DirectX.Direct3D
 			}
 		}
 
-		public void Clear(ClearFlags flags, int color, float zdepth, int stencil)
-		{
-			Clear(flags, Color.FromArgb(color), zdepth, stencil);
-		}
-
 		/// <summary>True when drawing goes to the back buffer bitmap (Font.DrawText checks it).</summary>
 		internal bool IsBackBufferTarget { get { return mRenderTarget == mBackBuffer; } }
 
@@ -233,8 +215,6 @@ namespace Microsoft.DirectX.Direct3D
 				mRenderTarget = renderTarget;
 			}
 		}
-
-		public Surface DepthStencilSurface { get; set; }
 
 		public IndexBuffer Indices { get; set; }
 

@@ -47,22 +47,14 @@ namespace Microsoft.DirectX.Direct3D
 			return new Effect(File.ReadAllText(sourceDataFile));
 		}
 
-		/// <summary>The effect's source text.</summary>
-		internal string Source { get { return mSource; } }
-
 		/// <summary>The technique used by Begin; kept by name.</summary>
 		public string Technique { get; set; }
 
-		public void SetValue(string parameter, bool value) { Set(parameter, value); }
-		public void SetValue(string parameter, int value) { Set(parameter, value); }
 		public void SetValue(string parameter, float value) { Set(parameter, value); }
 		public void SetValue(string parameter, float[] value) { Set(parameter, value); }
 		public void SetValue(string parameter, Vector4 value) { Set(parameter, value); }
-		public void SetValue(string parameter, Vector4[] value) { Set(parameter, value); }
 		public void SetValue(string parameter, Matrix value) { Set(parameter, value); }
-		public void SetValue(string parameter, Matrix[] value) { Set(parameter, value); }
 		public void SetValue(string parameter, ColorValue value) { Set(parameter, value); }
-		public void SetValue(string parameter, ColorValue[] value) { Set(parameter, value); }
 		public void SetValue(string parameter, BaseTexture value) { Set(parameter, value); }
 
 		private void Set(string parameter, object value)

@@ -7,26 +7,13 @@ using System.Drawing.Text;
 
 namespace Microsoft.DirectX.Direct3D
 {
-	/// <summary>Batches 2D drawing; here Begin and End only mark the batch.</summary>
+	/// <summary>Batches 2D drawing; here it only holds its place in the calls.</summary>
 	public class Sprite : IDisposable
 	{
-		private readonly Device mDevice;
-
 		public Sprite(Device device)
 		{
 			if (device == null)
 				throw new ArgumentNullException("device");
-			mDevice = device;
-		}
-
-		public Device Device { get { return mDevice; } }
-
-		public void Begin(SpriteFlags flags)
-		{
-		}
-
-		public void End()
-		{
 		}
 
 		public void OnLostDevice()
@@ -65,17 +52,6 @@ namespace Microsoft.DirectX.Direct3D
 			mGdiFont = MakeFont(faceName, pixels, style);
 		}
 
-		public Font(Device device, System.Drawing.Font font)
-		{
-			if (device == null)
-				throw new ArgumentNullException("device");
-			if (font == null)
-				throw new ArgumentNullException("font");
-			mDevice = device;
-			mQuality = FontQuality.Default;
-			mGdiFont = (System.Drawing.Font)font.Clone();
-		}
-
 		/// <summary>An unknown face falls back to GDI+'s default (sans-serif) family.</summary>
 		private static System.Drawing.Font MakeFont(string faceName, float pixels, FontStyle style)
 		{
@@ -90,17 +66,10 @@ namespace Microsoft.DirectX.Direct3D
 			}
 		}
 
-		public Device Device { get { return mDevice; } }
-
 		/// <summary>Draws the text with its top-left corner at (x, y); returns the text's height in pixels.</summary>
 		public int DrawText(Sprite sprite, string text, int x, int y, Color color)
 		{
 			return DrawText(sprite, text, new Rectangle(x, y, 0, 0), DrawTextFormat.NoClip, color);
-		}
-
-		public int DrawText(Sprite sprite, string text, Point pos, Color color)
-		{
-			return DrawText(sprite, text, new Rectangle(pos.X, pos.Y, 0, 0), DrawTextFormat.NoClip, color);
 		}
 
 		/// <summary>Draws the text laid out in the rectangle by the format; returns the text's height in pixels.</summary>
@@ -132,16 +101,6 @@ namespace Microsoft.DirectX.Direct3D
 				}
 				return bounds.Height;
 			}
-		}
-
-		/// <summary>The rectangle the text would cover when drawn at the origin.</summary>
-		public Rectangle MeasureString(Sprite sprite, string text, DrawTextFormat format, Color color)
-		{
-			if (mGdiFont == null)
-				throw new ObjectDisposedException("Font");
-			using (Bitmap scratch = new Bitmap(1, 1))
-			using (Graphics g = Graphics.FromImage(scratch))
-				return Measure(g, text ?? string.Empty, Rectangle.Empty, format);
 		}
 
 		private Rectangle Measure(Graphics g, string text, Rectangle rect, DrawTextFormat format)

@@ -84,13 +84,6 @@ namespace Microsoft.DirectX
 			Write(bytes, 0, bytes.Length);
 		}
 
-		/// <summary>Writes the raw bytes of a value: an array, a primitive or a blittable struct.</summary>
-		public void Write(object value)
-		{
-			byte[] bytes = ToBytes(value);
-			Write(bytes, 0, bytes.Length);
-		}
-
 		/// <summary>The raw bytes of an array, a primitive or a blittable struct (as they lie in memory).</summary>
 		internal static byte[] ToBytes(object value)
 		{

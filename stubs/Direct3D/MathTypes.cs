@@ -34,22 +34,16 @@ namespace Microsoft.DirectX.Direct3D
 			return new ColorValue(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
 		}
 
-		public static ColorValue FromArgb(int argb) { return FromColor(Color.FromArgb(argb)); }
-
 		public Color ToColor()
 		{
 			return Color.FromArgb(ToByte(Alpha), ToByte(Red), ToByte(Green), ToByte(Blue));
 		}
-
-		public int ToArgb() { return ToColor().ToArgb(); }
 
 		internal static int ToByte(float channel)
 		{
 			int b = (int)Math.Round(channel * 255.0f);
 			return b < 0 ? 0 : (b > 255 ? 255 : b);
 		}
-
-		public override string ToString() { return "R: " + Red + " G: " + Green + " B: " + Blue + " A: " + Alpha; }
 	}
 
 	/// <summary>Colour arithmetic, channel by channel (alpha included).</summary>
@@ -75,26 +69,6 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			return new ColorValue(c.Red * s, c.Green * s, c.Blue * s, c.Alpha * s);
 		}
-
-		public static Color Scale(Color c, float s)
-		{
-			return Scale(ColorValue.FromColor(c), s).ToColor();
-		}
-
-		public static ColorValue Add(ColorValue a, ColorValue b)
-		{
-			return new ColorValue(a.Red + b.Red, a.Green + b.Green, a.Blue + b.Blue, a.Alpha + b.Alpha);
-		}
-
-		public static ColorValue Subtract(ColorValue a, ColorValue b)
-		{
-			return new ColorValue(a.Red - b.Red, a.Green - b.Green, a.Blue - b.Blue, a.Alpha - b.Alpha);
-		}
-
-		public static ColorValue Modulate(ColorValue a, ColorValue b)
-		{
-			return new ColorValue(a.Red * b.Red, a.Green * b.Green, a.Blue * b.Blue, a.Alpha * b.Alpha);
-		}
 	}
 
 	/// <summary>
@@ -103,7 +77,6 @@ namespace Microsoft.DirectX.Direct3D
 	/// </summary>
 	public struct IntersectInformation
 	{
-		public int FaceIndex;
 		public float U;
 		public float V;
 		public float Dist;

@@ -46,7 +46,6 @@ namespace Microsoft.DirectX.Direct3D
 		public int NumberVertices { get; private set; }
 		public int NumberFaces { get { return mAttributes.Length; } }
 		public VertexFormats VertexFormat { get; private set; }
-		public VertexBuffer VertexBuffer { get { return mVertexBuffer; } }
 
 		/// <summary>The vertices: Position, then Normal and one Tex1 pair when the file has them (floats).</summary>
 		public GraphicsStream LockVertexBuffer(LockFlags flags)

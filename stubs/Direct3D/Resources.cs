@@ -42,18 +42,14 @@ namespace Microsoft.DirectX.Direct3D
 	public class Surface : Resource
 	{
 		private SurfaceDescription mDescription;
-		private readonly bool mIsBackBuffer;
 
-		internal Surface(Device device, SurfaceDescription description, bool isBackBuffer)
+		internal Surface(Device device, SurfaceDescription description)
 			: base(device)
 		{
 			mDescription = description;
-			mIsBackBuffer = isBackBuffer;
 		}
 
 		public SurfaceDescription Description { get { return mDescription; } }
-
-		internal bool IsBackBuffer { get { return mIsBackBuffer; } }
 
 		internal void SetDescription(SurfaceDescription description)
 		{
@@ -121,7 +117,7 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			SurfaceDescription desc = GetLevelDescription(level);
 			if (mSurfaces[level] == null || mSurfaces[level].Disposed)
-				mSurfaces[level] = new Surface(Device, desc, false);
+				mSurfaces[level] = new Surface(Device, desc);
 			return mSurfaces[level];
 		}
 	}
@@ -143,22 +139,12 @@ namespace Microsoft.DirectX.Direct3D
 			mDescription.Usage = usage;
 		}
 
-		public SurfaceDescription GetLevelDescription(int level)
-		{
-			if (level < 0 || level >= LevelCount)
-				throw new ArgumentOutOfRangeException("level");
-			SurfaceDescription desc = mDescription;
-			desc.Width = Math.Max(1, desc.Width >> level);
-			desc.Height = desc.Width;
-			return desc;
-		}
-
 		/// <summary>The top-level surface of one face.</summary>
 		internal Surface GetFace(CubeMapFace face)
 		{
 			int i = (int)face;
 			if (mFaces[i] == null)
-				mFaces[i] = new Surface(Device, mDescription, false);
+				mFaces[i] = new Surface(Device, mDescription);
 			return mFaces[i];
 		}
 	}
@@ -221,8 +207,6 @@ namespace Microsoft.DirectX.Direct3D
 		public Usage Usage { get; private set; }
 		public VertexFormats VertexFormat { get; private set; }
 		public Pool Pool { get; private set; }
-		public int SizeInBytes { get { return mData.Length; } }
-		internal byte[] Data { get { return mData; } }
 
 		/// <summary>Copies an array of vertices (or one vertex) into the buffer at the byte offset.</summary>
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
@@ -258,20 +242,10 @@ namespace Microsoft.DirectX.Direct3D
 
 		public Usage Usage { get; private set; }
 		public Pool Pool { get; private set; }
-		public int SizeInBytes { get { return mData.Length; } }
 
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
 			BufferData.Copy(data, mData, lockAtOffset);
-		}
-
-		public GraphicsStream Lock(int offsetToLock, int sizeToLock, LockFlags flags)
-		{
-			return BufferData.Lock(mData, offsetToLock, sizeToLock, flags);
-		}
-
-		public void Unlock()
-		{
 		}
 	}
 
@@ -322,8 +296,6 @@ namespace Microsoft.DirectX.Direct3D
 
 	public class VertexDeclaration : Resource
 	{
-		private readonly VertexElement[] mElements;
-
 		public VertexDeclaration(Device device, VertexElement[] elements)
 			: base(device)
 		{
@@ -332,10 +304,7 @@ namespace Microsoft.DirectX.Direct3D
 			VertexElement last = elements[elements.Length - 1];
 			if (last.Stream != 0xFF || last.DeclarationType != DeclarationType.Unused)
 				throw new ArgumentException("The element array must end with VertexElement.VertexDeclarationEnd.", "elements");
-			mElements = (VertexElement[])elements.Clone();
 		}
-
-		public VertexElement[] Elements { get { return (VertexElement[])mElements.Clone(); } }
 	}
 
 	/// <summary>Renders into a surface: between BeginScene and EndScene the surface is the device's render target.</summary>
@@ -449,15 +418,6 @@ namespace Microsoft.DirectX.Direct3D
 			public float Z;
 			public float Rhw;
 			public int Color;
-
-			public TransformedColored(float x, float y, float z, float rhw, int color)
-			{
-				X = x;
-				Y = y;
-				Z = z;
-				Rhw = rhw;
-				Color = color;
-			}
 
 			public const VertexFormats Format = VertexFormats.Transformed | VertexFormats.Diffuse;
 		}

@@ -17,40 +17,6 @@ namespace Microsoft.DirectX
 			X = x;
 			Y = y;
 		}
-
-		public static Vector2 Empty { get { return new Vector2(); } }
-
-		public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
-		public float LengthSq() { return X * X + Y * Y; }
-		public static float Dot(Vector2 a, Vector2 b) { return a.X * b.X + a.Y * b.Y; }
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float s) { return a + (b - a) * s; }
-
-		public void Normalize()
-		{
-			float len = Length();
-			if (len > 0.0f)
-			{
-				X /= len;
-				Y /= len;
-			}
-		}
-
-		public static Vector2 Normalize(Vector2 v)
-		{
-			v.Normalize();
-			return v;
-		}
-
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
-		public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
-		public static Vector2 operator *(float s, Vector2 a) { return new Vector2(a.X * s, a.Y * s); }
-		public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
-		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
-		public override bool Equals(object obj) { return obj is Vector2 && this == (Vector2)obj; }
-		public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 1); }
-		public override string ToString() { return "X: " + X + " Y: " + Y; }
 	}
 
 	/// <summary>Three-component vector; points and directions.</summary>
@@ -67,12 +33,8 @@ namespace Microsoft.DirectX
 			Z = z;
 		}
 
-		public static Vector3 Empty { get { return new Vector3(); } }
-
 		public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
 		public float LengthSq() { return X * X + Y * Y + Z * Z; }
-		public static float Length(Vector3 v) { return v.Length(); }
-		public static float LengthSq(Vector3 v) { return v.LengthSq(); }
 
 		public void Normalize()
 		{
@@ -91,23 +53,12 @@ namespace Microsoft.DirectX
 			return v;
 		}
 
-		public static Vector3 Add(Vector3 a, Vector3 b) { return a + b; }
-		public static Vector3 Subtract(Vector3 a, Vector3 b) { return a - b; }
-		public static Vector3 Multiply(Vector3 a, float s) { return a * s; }
-		public static Vector3 Scale(Vector3 a, float s) { return a * s; }
-		public void Add(Vector3 v) { this = this + v; }
-		public void Subtract(Vector3 v) { this = this - v; }
-		public void Multiply(float s) { this = this * s; }
-		public void Scale(float s) { this = this * s; }
-
 		public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
 
 		public static Vector3 Cross(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 		}
-
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float s) { return a + (b - a) * s; }
 
 		public static Vector3 Minimize(Vector3 a, Vector3 b)
 		{
@@ -146,27 +97,11 @@ namespace Microsoft.DirectX
 			return new Vector3(r.X * invW, r.Y * invW, r.Z * invW);
 		}
 
-		/// <summary>(X, Y, Z, 0) * m: the direction, without translation.</summary>
-		public static Vector3 TransformNormal(Vector3 v, Matrix m)
-		{
-			return new Vector3(
-				v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31,
-				v.X * m.M12 + v.Y * m.M22 + v.Z * m.M32,
-				v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33);
-		}
-
-		public void TransformCoordinate(Matrix m) { this = TransformCoordinate(this, m); }
-		public void TransformNormal(Matrix m) { this = TransformNormal(this, m); }
-
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
 		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }
 		public static Vector3 operator *(Vector3 a, float s) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
 		public static Vector3 operator *(float s, Vector3 a) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
-		public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
-		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-		public override bool Equals(object obj) { return obj is Vector3 && this == (Vector3)obj; }
-		public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 1) ^ (Z.GetHashCode() << 2); }
 		public override string ToString() { return "X: " + X + " Y: " + Y + " Z: " + Z; }
 	}
 
@@ -186,12 +121,7 @@ namespace Microsoft.DirectX
 			W = w;
 		}
 
-		public static Vector4 Empty { get { return new Vector4(); } }
-
 		public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W); }
-		public float LengthSq() { return X * X + Y * Y + Z * Z + W * W; }
-		public static float Dot(Vector4 a, Vector4 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z + a.W * b.W; }
-		public static Vector4 Lerp(Vector4 a, Vector4 b, float s) { return a + (b - a) * s; }
 
 		public void Normalize()
 		{
@@ -205,34 +135,7 @@ namespace Microsoft.DirectX
 			}
 		}
 
-		public static Vector4 Normalize(Vector4 v)
-		{
-			v.Normalize();
-			return v;
-		}
-
-		/// <summary>v * m.</summary>
-		public static Vector4 Transform(Vector4 v, Matrix m)
-		{
-			return new Vector4(
-				v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31 + v.W * m.M41,
-				v.X * m.M12 + v.Y * m.M22 + v.Z * m.M32 + v.W * m.M42,
-				v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33 + v.W * m.M43,
-				v.X * m.M14 + v.Y * m.M24 + v.Z * m.M34 + v.W * m.M44);
-		}
-
-		public void Transform(Matrix m) { this = Transform(this, m); }
-
-		public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
-		public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
 		public static Vector4 operator -(Vector4 a) { return new Vector4(-a.X, -a.Y, -a.Z, -a.W); }
-		public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
-		public static Vector4 operator *(float s, Vector4 a) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
-		public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
-		public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
-		public override bool Equals(object obj) { return obj is Vector4 && this == (Vector4)obj; }
-		public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 1) ^ (Z.GetHashCode() << 2) ^ (W.GetHashCode() << 3); }
-		public override string ToString() { return "X: " + X + " Y: " + Y + " Z: " + Z + " W: " + W; }
 	}
 
 	/// <summary>
@@ -255,8 +158,6 @@ namespace Microsoft.DirectX
 				return m;
 			}
 		}
-
-		public static Matrix Zero { get { return new Matrix(); } }
 
 		private float this[int row, int col]
 		{
@@ -297,25 +198,6 @@ namespace Microsoft.DirectX
 
 		/// <summary>this = this * m.</summary>
 		public void Multiply(Matrix m) { this = Multiply(this, m); }
-
-		public static Matrix Add(Matrix a, Matrix b) { return a + b; }
-		public static Matrix Subtract(Matrix a, Matrix b) { return a - b; }
-
-		public static Matrix TransposeMatrix(Matrix m)
-		{
-			Matrix r = new Matrix();
-			for (int i = 0; i < 4; i++)
-			{
-				for (int j = 0; j < 4; j++)
-				{
-					r[i, j] = m[j, i];
-				}
-			}
-			return r;
-		}
-
-		/// <summary>this = the transpose of source.</summary>
-		public void Transpose(Matrix source) { this = TransposeMatrix(source); }
 
 		/// <summary>Gauss-Jordan elimination with partial pivoting, in double precision.</summary>
 		private static bool TryInvert(Matrix m, out Matrix result, out double determinant)
@@ -452,26 +334,6 @@ namespace Microsoft.DirectX
 			return m;
 		}
 
-		/// <summary>Rotation by angle about the axis through the origin (axis need not be unit).</summary>
-		public static Matrix RotationAxis(Vector3 axis, float angle)
-		{
-			Vector3 a = Vector3.Normalize(axis);
-			float c = (float)Math.Cos(angle);
-			float s = (float)Math.Sin(angle);
-			float t = 1.0f - c;
-			Matrix m = Identity;
-			m.M11 = t * a.X * a.X + c;
-			m.M12 = t * a.X * a.Y + s * a.Z;
-			m.M13 = t * a.X * a.Z - s * a.Y;
-			m.M21 = t * a.Y * a.X - s * a.Z;
-			m.M22 = t * a.Y * a.Y + c;
-			m.M23 = t * a.Y * a.Z + s * a.X;
-			m.M31 = t * a.Z * a.X + s * a.Y;
-			m.M32 = t * a.Z * a.Y - s * a.X;
-			m.M33 = t * a.Z * a.Z + c;
-			return m;
-		}
-
 		/// <summary>Roll about Z first, then pitch about X, then yaw about Y.</summary>
 		public static Matrix RotationYawPitchRoll(float yaw, float pitch, float roll)
 		{
@@ -507,12 +369,6 @@ namespace Microsoft.DirectX
 			return m;
 		}
 
-		/// <summary>Left-handed orthographic projection of a view volume centred on the Z axis.</summary>
-		public static Matrix OrthoLH(float width, float height, float znearPlane, float zfarPlane)
-		{
-			return OrthoOffCenterLH(-width / 2, width / 2, -height / 2, height / 2, znearPlane, zfarPlane);
-		}
-
 		/// <summary>Left-handed orthographic projection: the box maps to x, y in [-1, 1], depth in [0, 1].</summary>
 		public static Matrix OrthoOffCenterLH(float left, float right, float bottom, float top, float znearPlane, float zfarPlane)
 		{
@@ -539,49 +395,6 @@ namespace Microsoft.DirectX
 		}
 
 		public static Matrix operator *(Matrix a, Matrix b) { return Multiply(a, b); }
-
-		public static Matrix operator +(Matrix a, Matrix b)
-		{
-			Matrix r = new Matrix();
-			for (int i = 0; i < 16; i++)
-				r[i / 4, i % 4] = a[i / 4, i % 4] + b[i / 4, i % 4];
-			return r;
-		}
-
-		public static Matrix operator -(Matrix a, Matrix b)
-		{
-			Matrix r = new Matrix();
-			for (int i = 0; i < 16; i++)
-				r[i / 4, i % 4] = a[i / 4, i % 4] - b[i / 4, i % 4];
-			return r;
-		}
-
-		public static bool operator ==(Matrix a, Matrix b)
-		{
-			for (int i = 0; i < 16; i++)
-			{
-				if (a[i / 4, i % 4] != b[i / 4, i % 4])
-					return false;
-			}
-			return true;
-		}
-
-		public static bool operator !=(Matrix a, Matrix b) { return !(a == b); }
-		public override bool Equals(object obj) { return obj is Matrix && this == (Matrix)obj; }
-
-		public override int GetHashCode()
-		{
-			int h = 0;
-			for (int i = 0; i < 16; i++)
-				h = h * 31 + this[i / 4, i % 4].GetHashCode();
-			return h;
-		}
-
-		public override string ToString()
-		{
-			return string.Format("[{0} {1} {2} {3}] [{4} {5} {6} {7}] [{8} {9} {10} {11}] [{12} {13} {14} {15}]",
-				M11, M12, M13, M14, M21, M22, M23, M24, M31, M32, M33, M34, M41, M42, M43, M44);
-		}
 	}
 
 	/// <summary>Plane A·x + B·y + C·z + D = 0; (A, B, C) is its normal.</summary>
@@ -618,23 +431,5 @@ namespace Microsoft.DirectX
 			p.Normalize();
 			return p;
 		}
-
-		public static Plane FromPointNormal(Vector3 point, Vector3 normal)
-		{
-			return new Plane(normal.X, normal.Y, normal.Z, -Vector3.Dot(point, normal));
-		}
-
-		/// <summary>The plane through three points; the normal is (p2 - p1) x (p3 - p1), normalized.</summary>
-		public static Plane FromPoints(Vector3 p1, Vector3 p2, Vector3 p3)
-		{
-			Vector3 n = Vector3.Normalize(Vector3.Cross(p2 - p1, p3 - p1));
-			return FromPointNormal(p1, n);
-		}
-
-		public float Dot(Vector4 v) { return A * v.X + B * v.Y + C * v.Z + D * v.W; }
-		public float DotCoordinate(Vector3 v) { return A * v.X + B * v.Y + C * v.Z + D; }
-		public float DotNormal(Vector3 v) { return A * v.X + B * v.Y + C * v.Z; }
-
-		public override string ToString() { return "A: " + A + " B: " + B + " C: " + C + " D: " + D; }
 	}
 }

@@ -21,17 +21,13 @@ namespace FMOD
 	[Flags]
 	public enum MODE
 	{
-		DEFAULT = 0x0,
 		LOOP_OFF = 0x1,
-		LOOP_NORMAL = 0x2,
 		HARDWARE = 0x20,
-		SOFTWARE = 0x40,
 	}
 
 	public enum CHANNELINDEX
 	{
 		FREE = -1,
-		REUSE = -2,
 	}
 
 	public class VERSION
@@ -61,9 +57,6 @@ namespace FMOD
 	/// <summary>The exception GameRenderer.LoadMusic catches; the stand-in never throws it.</summary>
 	public class FmodException : Exception
 	{
-		public FmodException(string message) : base(message)
-		{
-		}
 	}
 
 	public class Factory

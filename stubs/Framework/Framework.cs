@@ -54,24 +54,10 @@ namespace Microsoft.Samples.DirectX.UtilityToolkit
 	{
 		public enum WindowMessage : uint
 		{
-			Close = 0x0010,
-			ActivateApplication = 0x001C,
 			KeyDown = 0x0100,
 			KeyUp = 0x0101,
-			Char = 0x0102,
-			SystemKeyDown = 0x0104,
-			SystemKeyUp = 0x0105,
-			MouseMove = 0x0200,
 			LeftButtonDown = 0x0201,
 			LeftButtonUp = 0x0202,
-			LeftButtonDoubleClick = 0x0203,
-			RightButtonDown = 0x0204,
-			RightButtonUp = 0x0205,
-			RightButtonDoubleClick = 0x0206,
-			MiddleButtonDown = 0x0207,
-			MiddleButtonUp = 0x0208,
-			MiddleButtonDoubleClick = 0x0209,
-			MouseWheel = 0x020A,
 		}
 	}
 

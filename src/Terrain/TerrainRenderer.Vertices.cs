@@ -96,11 +96,9 @@ namespace DaltaVia.Terrain
 							mTerrainTiles[t].TileStdVertices[v].TexCoord = new Vector2((float)x / (mHeightMap.size - 1), (float)z / (mHeightMap.size - 1));
 
 							if(v == 0)
-							{
 								box.Min = box.Max = position;
-							}
-							box.Min = new Vector3(Math.Min(box.Min.X, position.X), Math.Min(box.Min.Y, position.Y), Math.Min(box.Min.Z, position.Z));
-							box.Max = new Vector3(Math.Max(box.Max.X, position.X), Math.Max(box.Max.Y, position.Y), Math.Max(box.Max.Z, position.Z));
+							box.Min = Vector3.Minimize(box.Min, position);
+							box.Max = Vector3.Maximize(box.Max, position);
 							v++;
 						}
 					}

@@ -23,6 +23,8 @@ namespace DaltaVia.Tests
 	/// </summary>
 	public class RulesTests
 	{
+		private const string cLevelPath = "Data/Levels/Demolevel/";
+
 		public RulesTests()
 		{
 			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
@@ -263,6 +265,8 @@ namespace DaltaVia.Tests
 		public void ObjectWorldMatrixScalesThenRotatesThenTranslates()
 		{
 			ObjectAttributes attributes = new ObjectAttributes();
+			// Before any setter, an object stands as its model was made.
+			AssertNear(new Vector3(1, 2, 3), Vector3.TransformCoordinate(new Vector3(1, 2, 3), attributes.MatWorld));
 			attributes.Scaling = new Vector3(2, 2, 2);
 			attributes.SetRotationY(90);
 			attributes.Translation = new Vector3(10, 0, 0);
@@ -273,6 +277,44 @@ namespace DaltaVia.Tests
 
 			attributes.SetUniformScale(3);
 			AssertNear(new Vector3(10, 0, -3), Vector3.TransformCoordinate(new Vector3(1, 0, 0), attributes.MatWorld));
+		}
+
+		private static HeightMap LevelHeightMap()
+		{
+			HeightMap map = new HeightMap();
+			map.LoadFromBitmap(cLevelPath + "Terrain/heightmap.png");
+			return map;
+		}
+
+		private static Vector3 Place(StaticObjectsRenderer objects, int i)
+		{
+			return ((StaticObject)objects.mStaticObjects[i]).Attributes.Translation;
+		}
+
+		[Fact]
+		public void StaticObjectsSavedComeBackOnTheirCellsAndAreLoadedOncePerDevice()
+		{
+			using (Framework framework = new Framework())
+			{
+				StaticObjectsRenderer objects = new StaticObjectsRenderer(framework, new GameCamera(), cLevelPath + "Models/");
+				objects.HeightMap = LevelHeightMap();
+				objects.TerrainParameters = new TerrainParameters(cLevelPath + "Terrain/Terrain.xml");
+				framework.CreateDevice(0, true, 640, 480, null);
+				Assert.Equal(2, objects.mStaticObjects.Count);
+
+				string file = TempFile("StaticObjects.xml");
+				File.WriteAllText(file, "<staticObjects/>");
+				new StaticObjectsReader(file, objects).SaveToFile(file);
+				new StaticObjectsReader(file, objects);
+				Assert.Equal(4, objects.mStaticObjects.Count);
+				AssertNear(Place(objects, 0), Place(objects, 2));
+				AssertNear(Place(objects, 1), Place(objects, 3));
+
+				// The device destroyed and created again: the level's objects are there once.
+				framework.Dispose();
+				framework.CreateDevice(0, true, 640, 480, null);
+				Assert.Equal(2, objects.mStaticObjects.Count);
+			}
 		}
 	}
 }

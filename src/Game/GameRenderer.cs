@@ -556,6 +556,12 @@ namespace DaltaVia.Game
                 mParticleRenderer.DeviceUserFinalize();
                 mParticleRenderer = null;
             }
+
+            if (mPostProcessRenderer != null)
+            {
+                mPostProcessRenderer.DeviceUserFinalize();
+                mPostProcessRenderer = null;
+            }
         }
 
         /**

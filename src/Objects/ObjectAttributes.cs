@@ -11,10 +11,10 @@ namespace DaltaVia.Objects{
 		Vector3 scaling = new Vector3(1.0f,1.0f,1.0f);
 		bool isVisible = true;
 
-		Matrix matTranslation = new Matrix();
-		Matrix matRotation = new Matrix();
-		Matrix matScaling = new Matrix();
-		Matrix matWorld = new Matrix();
+		Matrix matTranslation = Matrix.Identity;
+		Matrix matRotation = Matrix.Identity;
+		Matrix matScaling = Matrix.Identity;
+		Matrix matWorld = Matrix.Identity;
 
 		public Vector3 Translation {
 			get {return translation;}

@@ -119,9 +119,9 @@ namespace DaltaVia.Objects{
 				writer.WriteStartElement(cObject);
 				writer.WriteElementString(cFile, obj.ModelData.ModelParameters.ModelFile);
 				// The file's posY holds the world Z, because the terrain lies in the X/Z plane.
-				// With X = 10, WidthScale = 2 and size = 256, this writes 20 + 128 = 148.
-				writer.WriteElementString(cPositionX, XmlConvert.ToString((obj.Attributes.Translation.X * mRenderer.TerrainParameters.WidthScale) + mRenderer.HeightMap.size / 2));
-				writer.WriteElementString(cPositionY, XmlConvert.ToString((obj.Attributes.Translation.Z * mRenderer.TerrainParameters.WidthScale) + mRenderer.HeightMap.size / 2));
+				// With X = 10, WidthScale = 2 and size = 256, this writes 5 + 128 = 133, the cell read.
+				writer.WriteElementString(cPositionX, XmlConvert.ToString((obj.Attributes.Translation.X / mRenderer.TerrainParameters.WidthScale) + mRenderer.HeightMap.size / 2.0f));
+				writer.WriteElementString(cPositionY, XmlConvert.ToString((obj.Attributes.Translation.Z / mRenderer.TerrainParameters.WidthScale) + mRenderer.HeightMap.size / 2.0f));
 				// Only the Y rotation and the X scale are written, matching the single values that
 				// ReadObject reads.
 				writer.WriteElementString(cRotation, XmlConvert.ToString(obj.Attributes.Rotation.Y));

@@ -107,7 +107,12 @@ namespace DaltaVia.Objects
     protected override void OnLostDevice(object sender, EventArgs e)
     { }
     protected override void OnDestroyDevice(object sender, EventArgs e)
-    { }
+    {
+      // UseCreatedDevice reads the objects again on the next device, so their effects go here.
+      foreach (StaticObject obj in mStaticObjects)
+        obj.RenderEffect.Dispose();
+      mStaticObjects.Clear();
+    }
 
     public override void UseCreatedDevice(Device device)
     {

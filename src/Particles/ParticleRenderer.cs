@@ -152,11 +152,13 @@ namespace DaltaVia.Particles
         }
         protected override void OnDestroyDevice(object sender, EventArgs e)
         {
-            // Only the vertex buffers are released. The emitters stay in the list.
+            // The vertex buffers are released and the emitters dropped; UseCreatedDevice loads the
+            // terrain emitters again on the next device.
             foreach (ParticleEmitter emitter in mEmitters)
             {
                 emitter.DisposeVertexBuffer();
             }
+            mEmitters.Clear();
         }
         public override void UseCreatedDevice(Device device)
         {

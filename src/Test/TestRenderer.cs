@@ -98,6 +98,12 @@ namespace DaltaVia.Test
 		protected override void OnDestroyDevice(object sender, EventArgs e)
 		{
 			System.Console.WriteLine("TestRenderer onDestroyDevice");
+			// UseCreatedDevice makes a new buffer for the next device.
+			if (mVertexBuffer != null)
+			{
+				mVertexBuffer.Dispose();
+				mVertexBuffer = null;
+			}
 		}
 		/// <summary>
 		/// use created device

@@ -15,6 +15,7 @@ using DaltaVia.Particles;
 using DaltaVia.PRT;
 using DaltaVia.Skydome;
 using DaltaVia.Terrain;
+using DaltaVia.Water;
 
 namespace DaltaVia.Tests
 {
@@ -279,6 +280,25 @@ namespace DaltaVia.Tests
 			AssertNear(new Vector3(10, 0, -3), Vector3.TransformCoordinate(new Vector3(1, 0, 0), attributes.MatWorld));
 		}
 
+		[Fact]
+		public void ParameterSectionsAfterAnEmptyElementStillLoad()
+		{
+			// SaveToFile writes a null string as an empty element, which has no end tag.
+			string terrainFile = TempFile("Terrain.xml");
+			File.WriteAllText(terrainFile, "<terrain><heightMap><fileName/><widthScale>32</widthScale></heightMap>" +
+				"<prt><subObjectSize>4</subObjectSize></prt></terrain>");
+			TerrainParameters terrain = new TerrainParameters(terrainFile);
+			Assert.Equal(32.0f, terrain.WidthScale);
+			Assert.Equal(4, terrain.PRTSubObjectSize);
+
+			string waterFile = TempFile("Water.xml");
+			File.WriteAllText(waterFile, "<water><general><waveTexture/><width>64</width></general>" +
+				"<appearance><waterHeight>24</waterHeight></appearance></water>");
+			WaterParameters water = new WaterParameters(waterFile);
+			Assert.Equal(64, water.Width);
+			Assert.Equal(24.0f, water.WaterHeight);
+		}
+
 		private static HeightMap LevelHeightMap()
 		{
 			HeightMap map = new HeightMap();
@@ -314,6 +334,34 @@ namespace DaltaVia.Tests
 				framework.Dispose();
 				framework.CreateDevice(0, true, 640, 480, null);
 				Assert.Equal(2, objects.mStaticObjects.Count);
+			}
+		}
+
+		private const string cEmitterWithEmptyStart = "<emitter><effect>test.xml</effect><xFrom>8</xFrom><zFrom>8</zFrom>" +
+			"<xTo>9</xTo><zTo>9</zTo><startTime/><endTime>-1</endTime></emitter>";
+
+		[Fact]
+		public void EmittersAfterAnEmptyElementAreKeptAndComeBackWithTheDevice()
+		{
+			using (Framework framework = new Framework())
+			{
+				ParticleRenderer particles = new ParticleRenderer(framework, new GameCamera(), cLevelPath + "Particles/");
+				particles.HeightMap = LevelHeightMap();
+				particles.TerrainParameters = new TerrainParameters(cLevelPath + "Terrain/Terrain.xml");
+				framework.CreateDevice(0, true, 640, 480, null);
+				// Of the level's emitters only test.xml starts at once; a sprite counts two triangles.
+				int emitterTriangles = new ParticleEmitterParameters(cLevelPath + "Particles/test.xml").Count * 2;
+				Assert.Equal(emitterTriangles, particles.RenderReflection(framework.Device, 0.0f, null));
+
+				string file = TempFile("terrainEmitters.xml");
+				File.WriteAllText(file, "<terrainEmitters>" + cEmitterWithEmptyStart + cEmitterWithEmptyStart + "</terrainEmitters>");
+				new TerrainEmittersReader(file, particles);
+				Assert.Equal(3 * emitterTriangles, particles.RenderReflection(framework.Device, 0.0f, null));
+
+				// The device destroyed and created again: the level's emitters draw once, with new buffers.
+				framework.Dispose();
+				framework.CreateDevice(0, true, 640, 480, null);
+				Assert.Equal(emitterTriangles, particles.RenderReflection(framework.Device, 0.0f, null));
 			}
 		}
 	}

@@ -126,7 +126,9 @@ namespace DaltaVia.Game
 				{
 					case XmlNodeType.Element:
 						elementName = reader.Name;
-						level++;
+						// An empty element has no end tag.
+						if (!reader.IsEmptyElement)
+							level++;
 						break;
 					case XmlNodeType.Text:
 						switch(elementName)

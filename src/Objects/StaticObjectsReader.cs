@@ -46,7 +46,9 @@ namespace DaltaVia.Objects{
 				switch (nType){
 					case XmlNodeType.Element:
 						sNodeName = reader.Name;
-						nLevel++;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!reader.IsEmptyElement)
+							nLevel++;
 						break;
 					case XmlNodeType.Text:
 

@@ -73,7 +73,9 @@ namespace DaltaVia.Particles
         {
           case XmlNodeType.Element:
             tag = reader.Name;
-            nestLevel++;
+            // An empty element has no end tag.
+            if (!reader.IsEmptyElement)
+              nestLevel++;
             break;
           case XmlNodeType.Text:
             switch (tag)

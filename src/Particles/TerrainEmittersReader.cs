@@ -61,7 +61,9 @@ namespace DaltaVia.Particles
                     case XmlNodeType.Element:
                         // set the name of the current tag
                         tag = reader.Name;
-                        nestLevel++;
+                        // An empty element has no end tag.
+                        if (!reader.IsEmptyElement)
+                            nestLevel++;
                         break;
                     case XmlNodeType.Text:
                         // update the appropriate variable based on the current tag

@@ -134,7 +134,9 @@ namespace DaltaVia.Terrain
                         name = reader.Name;
                         // Child elements are assumed not to nest further. Text is assigned to the
                         // most recently opened element name.
-                        depth++;
+                        // An empty element (a null string as SaveToFile writes it) has no end tag.
+                        if (!reader.IsEmptyElement)
+                            depth++;
                         break;
 
                     case  XmlNodeType.Text:
@@ -187,7 +189,9 @@ namespace DaltaVia.Terrain
                 {
                     case XmlNodeType.Element:
                         name = reader.Name;
-                        depth++;
+                        // An empty element (a null string as SaveToFile writes it) has no end tag.
+                        if (!reader.IsEmptyElement)
+                            depth++;
                         break;
 
                     case  XmlNodeType.Text:
@@ -263,7 +267,9 @@ namespace DaltaVia.Terrain
                 {
                     case XmlNodeType.Element:
                         name = reader.Name;
-                        depth++;
+                        // An empty element (a null string as SaveToFile writes it) has no end tag.
+                        if (!reader.IsEmptyElement)
+                            depth++;
                         break;
 
                     case  XmlNodeType.Text:

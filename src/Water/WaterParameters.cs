@@ -168,7 +168,9 @@ namespace DaltaVia.Water
 				{
 					case XmlNodeType.Element:
 						elementName = reader.Name;
-						level++;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!reader.IsEmptyElement)
+							level++;
 						break;
 					case XmlNodeType.Text: //text
 						
@@ -239,7 +241,9 @@ namespace DaltaVia.Water
 				{
 					case XmlNodeType.Element:
 						elementName = reader.Name;
-						level++;
+						// An empty element (a null string as SaveToFile writes it) has no end tag.
+						if (!reader.IsEmptyElement)
+							level++;
 						break;
 					case XmlNodeType.Text: //text
 						

@@ -225,6 +225,13 @@ namespace DaltaVia.Tests
 				Assert.Equal(0.0f, sky.NightIntensity);
 				Assert.True(sky.LightVector.Y < 0);
 
+				// Rising behind a horizon 600 high on the dome of radius 800, the sun's centre is
+				// still below it while its top edge (the sun is 60 high) is already above.
+				sky.SunZenith = 23.7f;
+				sky.Update(0.0f, new ViewFrustum());
+				Assert.True(sky.IsSunCenterBelowHorizon);
+				Assert.False(sky.IsSunBelowHorizon);
+
 				sky.SunZenith = 270;
 				sky.Update(0.0f, new ViewFrustum());
 				Assert.True(sky.IsSunBelowHorizon);

@@ -227,20 +227,13 @@ namespace DaltaVia.Skydome
             // edge has passed the horizon, not just its centre.
             Vector3 vector = new Vector3((float)mParameters.SkydomeRadius, height - (float)(mParameters.SunSize / 2.0), 0.0f);
             vector = Vector3.Normalize(vector);
-            // Atan of Y/X keeps the sign of Y, so the negation below always leaves a non-negative
-            // pitch. Update compares against these as "greater than means below".
-            mSunFullBelowHorizonPitch = (float)Math.Atan((double)(vector.Y / vector.X));
-            if (vector.Y < 0)
-            {
-                mSunFullBelowHorizonPitch = -mSunFullBelowHorizonPitch;
-            }
+            // Pitch is positive below the dome's centre line, so the elevation that Atan gives is
+            // negated: a horizon above the centre has a negative pitch. Update compares against
+            // these as "greater than means below".
+            mSunFullBelowHorizonPitch = -(float)Math.Atan((double)(vector.Y / vector.X));
             vector = new Vector3((float)mParameters.SkydomeRadius, height, 0.0f);
             vector = Vector3.Normalize(vector);
-            mSunCenterBelowHorizonPitch = (float)Math.Atan((double)(vector.Y / vector.X));
-            if (vector.Y < 0)
-            {
-                mSunCenterBelowHorizonPitch = -mSunCenterBelowHorizonPitch;
-            }
+            mSunCenterBelowHorizonPitch = -(float)Math.Atan((double)(vector.Y / vector.X));
             Console.WriteLine("SunFullBelowHorizonPitch: {0} SunCenterBelowHorizonPitch: {1}", 
                 mSunFullBelowHorizonPitch, mSunCenterBelowHorizonPitch);
             #endregion

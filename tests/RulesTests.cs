@@ -181,6 +181,12 @@ namespace DaltaVia.Tests
 			Assert.True(File.Exists(file));
 			Assert.True(FloorWithRoof(file).ReadCoefficientsFromFile(16));
 			Assert.False(FloorWithRoof(file).ReadCoefficientsFromFile(36));
+
+			// Moving an object moves its points; its normals keep their direction.
+			PRTObject moved = FloorWithRoof(TempFile("moved.prt"));
+			moved.TransformMatrix = Matrix.Translation(5, 0, 0);
+			simulator.AddPRTObject(moved);
+			AssertNear(new Vector3(0, 1, 0), moved.Vertices[4].Normal);
 		}
 
 		private static SHLight Light(float scale, float coefficient)

@@ -103,7 +103,7 @@ namespace DaltaVia.PRT
 			for ( int i=0; i<prtObject.Vertices.Length; i++ )
 			{
 				Vector4 transformedPosition = Vector3.Transform( prtObject.Vertices[i].Position, prtObject.TransformMatrix );
-				Vector4 transformedNormal = Vector3.Transform( prtObject.Vertices[i].Normal, prtObject.TransformMatrix );
+				Vector3 transformedNormal = Vector3.TransformNormal( prtObject.Vertices[i].Normal, prtObject.TransformMatrix );
 				prtObject.Vertices[i].Position.X = transformedPosition.X;
 				prtObject.Vertices[i].Position.Y = transformedPosition.Y;
 				prtObject.Vertices[i].Position.Z = transformedPosition.Z;

@@ -97,6 +97,15 @@ namespace Microsoft.DirectX
 			return new Vector3(r.X * invW, r.Y * invW, r.Z * invW);
 		}
 
+		/// <summary>(X, Y, Z, 0) * m: a direction, so the translation is left out.</summary>
+		public static Vector3 TransformNormal(Vector3 v, Matrix m)
+		{
+			return new Vector3(
+				v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31,
+				v.X * m.M12 + v.Y * m.M22 + v.Z * m.M32,
+				v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33);
+		}
+
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
 		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }

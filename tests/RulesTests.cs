@@ -135,6 +135,8 @@ namespace DaltaVia.Tests
 			Assert.Equal(75.0f, map.GetHeightFloat(0.25f, 0.25f), 3);
 			// (0.75, 0.75) lies in the lower-right triangle of heights 100, 200 and 40.
 			Assert.Equal(95.0f, map.GetHeightFloat(0.75f, 0.75f), 3);
+			// In the last column the right neighbour lies past the edge and reads as the edge.
+			Assert.Equal(100.0f, map.GetHeightFloat(1.5f, 0.0f), 3);
 		}
 
 		private static PRTSimulatorVertex Vertex(float x, float y, float z, float ny)
@@ -310,6 +312,23 @@ namespace DaltaVia.Tests
 			WaterParameters water = new WaterParameters(waterFile);
 			Assert.Equal(64, water.Width);
 			Assert.Equal(24.0f, water.WaterHeight);
+		}
+
+		[Fact]
+		public void WaterOfAnotherWidthThan64MovesItsWaves()
+		{
+			string folder = TempFile("water/");
+			Directory.CreateDirectory(folder);
+			foreach (string file in Directory.GetFiles(cLevelPath + "Water/"))
+				File.Copy(file, folder + Path.GetFileName(file), true);
+			File.WriteAllText(folder + "Water.xml", File.ReadAllText(folder + "Water.xml").Replace("<width>64</width>", "<width>32</width>"));
+
+			using (Framework framework = new Framework())
+			{
+				WaterRenderer water = new WaterRenderer(framework, new GameCamera(), folder);
+				framework.CreateDevice(0, true, 640, 480, null);
+				water.UpdateVertexBuffer(0.5f);
+			}
 		}
 
 		private static HeightMap LevelHeightMap()

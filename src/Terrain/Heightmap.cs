@@ -46,14 +46,14 @@ namespace DaltaVia.Terrain
 
         public int GetHeightInt(int x, int y)
         {
-            // Out-of-range coordinates give -1, which then feeds into interpolation at the right
-            // and bottom edges. Negative indices are not checked.
+            // Coordinates past the right or bottom edge read the edge, so interpolation in the last
+            // row and column stays on the terrain. Negative indices are not checked.
             if (x < mSize && y < mSize)
             {
                 return mData[y * mSize + x];
             }
 
-            return -1;
+            return mData[System.Math.Min(y, mSize - 1) * mSize + System.Math.Min(x, mSize - 1)];
         }
 
         public float GetHeightFloat(float x, float y)

@@ -401,7 +401,7 @@ namespace DaltaVia.Terrain
 			macro[1].Name = "SHADOWMAPSIZE";
 			macro[1].Definition = String.Format("{0}", mShadowMapResolution);
 			macro[2].Name = "SHADOWEPSILON";
-			macro[2].Definition = String.Format("{0}", mShadowMapOffset);
+			macro[2].Definition = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", mShadowMapOffset);
 			ShaderFlags flags = (ShaderFlags)0;
 			
 			mSimpleEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Terrain/Terrain.fx", null, flags);

@@ -391,11 +391,10 @@ namespace DaltaVia.Water
 			}
 			CalcVertexNormals(mVertices);
 			i=0;
-			// The loop bounds are fixed at 64 rather than Width, so this blend covers the whole
-			// grid only when Width is 64.
-			for (int y=0;y<64;y++)
+			// The blend covers the whole grid, row by row as the vertices were laid out.
+			for (int y=0;y<mParameters.Width;y++)
 			{
-				for (int x=0;x<64;x++)
+				for (int x=0;x<mParameters.Width;x++)
 				{
 					float val = mWaterMap[x,y];
 					// At val 1 the height is exactly WaterHeight. At val 0 it is WaterHeight +

@@ -108,60 +108,66 @@ namespace DaltaVia.GUI
 			// With no resolver, external DTDs and entities are not fetched while reading.
 			textReader.XmlResolver = null;
 			string lastElementProcessed = "";
-			while(textReader.Read())
+			try
 			{
-				XmlNodeType nType = textReader.NodeType;
-				if ( nType == XmlNodeType.Element )
-					lastElementProcessed = textReader.Name;
-				else if ( nType == XmlNodeType.Text )
+				while(textReader.Read())
 				{
-					// Unknown element names are skipped. When a name repeats, the last value wins.
-					// A missing element leaves its field at the type default: 0, false, or null
-					// for the strings.
-					switch (lastElementProcessed)
-						{
-						case cFontHeight:
-							this.mHeight = XmlConvert.ToInt32(textReader.Value);
-							break;
-						case cFontWidth:
-							this.mWidth = XmlConvert.ToInt32(textReader.Value);
-							break;
-						case cFontWeight:
-							// Integers are cast straight to the enum, with no range check. A value
-							// with no named member is kept as it is, and a non-numeric value makes
-							// XmlConvert throw FormatException.
-							this.mWeight = (FontWeight)(XmlConvert.ToInt32(textReader.Value));
-							break;
-						case cFontMIP:
-							this.mMIP = XmlConvert.ToInt32(textReader.Value);
-							break;
-						case cFontIsItalic:
-							// XmlConvert accepts only "true", "false", "1" or "0" here.
-							this.mIsItalic = XmlConvert.ToBoolean(textReader.Value);
-							break;
-						case cFontCharacterSet:
-							this.mCharacterSet = (CharacterSet)(XmlConvert.ToInt32(textReader.Value));
-							break;
-						case cFontPrecision:
-							this.mPrecision = (Precision)(XmlConvert.ToInt32(textReader.Value));
-							break;
-						case cFontQuality:
-							this.mQuality = (FontQuality)(XmlConvert.ToInt32(textReader.Value));
-							break;
-						case cFontPitchAndFamily:
-							this.mPitchAndFamily = (PitchAndFamily)(XmlConvert.ToInt32(textReader.Value));
-							break;
-						case cFontName:
-							this.mName = textReader.Value;
-							break;
-						case cFontPath:
-							this.mPath = textReader.Value;
-							break;
-						}
+					XmlNodeType nType = textReader.NodeType;
+					if ( nType == XmlNodeType.Element )
+						lastElementProcessed = textReader.Name;
+					else if ( nType == XmlNodeType.Text )
+					{
+						// Unknown element names are skipped. When a name repeats, the last value wins.
+						// A missing element leaves its field at the type default: 0, false, or null
+						// for the strings.
+						switch (lastElementProcessed)
+							{
+							case cFontHeight:
+								this.mHeight = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cFontWidth:
+								this.mWidth = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cFontWeight:
+								// Integers are cast straight to the enum, with no range check. A value
+								// with no named member is kept as it is, and a non-numeric value makes
+								// XmlConvert throw FormatException.
+								this.mWeight = (FontWeight)(XmlConvert.ToInt32(textReader.Value));
+								break;
+							case cFontMIP:
+								this.mMIP = XmlConvert.ToInt32(textReader.Value);
+								break;
+							case cFontIsItalic:
+								// XmlConvert accepts only "true", "false", "1" or "0" here.
+								this.mIsItalic = XmlConvert.ToBoolean(textReader.Value);
+								break;
+							case cFontCharacterSet:
+								this.mCharacterSet = (CharacterSet)(XmlConvert.ToInt32(textReader.Value));
+								break;
+							case cFontPrecision:
+								this.mPrecision = (Precision)(XmlConvert.ToInt32(textReader.Value));
+								break;
+							case cFontQuality:
+								this.mQuality = (FontQuality)(XmlConvert.ToInt32(textReader.Value));
+								break;
+							case cFontPitchAndFamily:
+								this.mPitchAndFamily = (PitchAndFamily)(XmlConvert.ToInt32(textReader.Value));
+								break;
+							case cFontName:
+								this.mName = textReader.Value;
+								break;
+							case cFontPath:
+								this.mPath = textReader.Value;
+								break;
+							}
+					}
 				}
 			}
-			textReader.Close();
-			textReader = null;
+			finally
+			{
+				textReader.Close();
+				textReader = null;
+			}
 
 			// The path defaults to an empty string, so a file without a path element still loads.
 			// SaveToFile then writes an empty element instead of passing null.

@@ -183,29 +183,35 @@ namespace DaltaVia.GUI
 			XmlTextReader textReader = new XmlTextReader(fileName);
 			// External DTDs and entities are not resolved.
 			textReader.XmlResolver = null;
-			while(textReader.Read())
+			try
 			{
-				XmlNodeType nType = textReader.NodeType;
-				// Only the top-level section names are dispatched here. Each Read method is handed
-				// the same reader and takes over the section's contents.
-				if ( nType == XmlNodeType.Element )
-					switch (textReader.Name)
-					{
-						case cTitle:
-							ReadTitle(textReader);
-							break;
-						case cMenu:
-							ReadMenu(textReader);
-							break;
-                        case cSubtitle:
-                            ReadSubtitle(textReader);
-                            break;
-					}
+				while(textReader.Read())
+				{
+					XmlNodeType nType = textReader.NodeType;
+					// Only the top-level section names are dispatched here. Each Read method is handed
+					// the same reader and takes over the section's contents.
+					if ( nType == XmlNodeType.Element )
+						switch (textReader.Name)
+						{
+							case cTitle:
+								ReadTitle(textReader);
+								break;
+							case cMenu:
+								ReadMenu(textReader);
+								break;
+	                        case cSubtitle:
+	                            ReadSubtitle(textReader);
+	                            break;
+						}
 					
+				}
 			}
-			// Don't forget to clean up the xmltextreader handle
-			textReader.Close();
-			textReader = null;
+			finally
+			{
+				// Don't forget to clean up the xmltextreader handle
+				textReader.Close();
+				textReader = null;
+			}
 		}
 
 		/// <summary>

@@ -91,23 +91,28 @@ namespace DaltaVia.Game
 			// Only controlPoint start tags are acted on. The root name is not checked, and points
 			// are added after any already in the list. ReadControlPoint is given the reader
 			// positioned on that start tag.
-			while(reader.Read())
+			try
 			{
-				switch(reader.NodeType)
+				while(reader.Read())
 				{
-					case XmlNodeType.Element: //start tag
-						switch(reader.Name)
-						{
-							case cControlPoint:
-								ReadControlPoint(reader);
-								break;
-						}
-						break;
+					switch(reader.NodeType)
+					{
+						case XmlNodeType.Element: //start tag
+							switch(reader.Name)
+							{
+								case cControlPoint:
+									ReadControlPoint(reader);
+									break;
+							}
+							break;
+					}
 				}
 			}
-
-			reader.Close();
-			reader = null;
+			finally
+			{
+				reader.Close();
+				reader = null;
+			}
 		}
 		
 		/// <summary>

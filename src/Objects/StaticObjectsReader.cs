@@ -94,19 +94,24 @@ namespace DaltaVia.Objects{
 			// Leaves external entities and DTDs unresolved while reading.
 			reader.XmlResolver = null;
 
-			while (reader.Read()){
-				System.Xml.XmlNodeType nType = reader.NodeType;
-				if (nType == XmlNodeType.Element){
-					switch (string.IsInterned(reader.Name)){
-						case cObject:
-							ReadObject(reader);
-							break;
+			try
+			{
+				while (reader.Read()){
+					System.Xml.XmlNodeType nType = reader.NodeType;
+					if (nType == XmlNodeType.Element){
+						switch (string.IsInterned(reader.Name)){
+							case cObject:
+								ReadObject(reader);
+								break;
+						}
 					}
 				}
 			}
-
-			reader.Close();
-			reader = null;
+			finally
+			{
+				reader.Close();
+				reader = null;
+			}
 		}
 
 		public void SaveToFile(string fileName){

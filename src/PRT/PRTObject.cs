@@ -156,19 +156,24 @@ namespace DaltaVia.PRT
 			fileStream = new FileStream( mFileName, FileMode.Create, FileAccess.Write );
 			writer = new BinaryWriter( fileStream );
 
-			// File layout: an int32 vertex count, then for each vertex an int32 coefficient count
-			// followed by that many floats. ReadCoefficientsFromFile expects this same order.
-			writer.Write( mVertices.Length );
-
-			for ( int i=0; i<mVertices.Length; i++ )
+			try
 			{
-				writer.Write( mVertices[i].Coefficients.Length );
-				for ( int j=0; j<mVertices[i].Coefficients.Length; j++ )
-					writer.Write( mVertices[i].Coefficients[j] );
-			}
+				// File layout: an int32 vertex count, then for each vertex an int32 coefficient count
+				// followed by that many floats. ReadCoefficientsFromFile expects this same order.
+				writer.Write( mVertices.Length );
 
-			writer.Close();
-			fileStream.Close();
+				for ( int i=0; i<mVertices.Length; i++ )
+				{
+					writer.Write( mVertices[i].Coefficients.Length );
+					for ( int j=0; j<mVertices[i].Coefficients.Length; j++ )
+						writer.Write( mVertices[i].Coefficients[j] );
+				}
+			}
+			finally
+			{
+				writer.Close();
+				fileStream.Close();
+			}
 
 			System.Console.WriteLine( "success!" );
 
@@ -176,8 +181,8 @@ namespace DaltaVia.PRT
 		}
 
 		/// <summary>
-		/// Returns false when the file is missing, its vertex count differs from this object's, or
-		/// any vertex has a count other than numCoefficients.
+		/// Returns false when the file is missing, its vertex count differs from this object's,
+		/// any vertex has a count other than numCoefficients, or the file ends early.
 		/// </summary>
 		public bool ReadCoefficientsFromFile( int numCoefficients )
 		{
@@ -194,29 +199,39 @@ namespace DaltaVia.PRT
 
 			bool success = true;
 
-			int numVertices = reader.ReadInt32();
-			if ( numVertices != mVertices.Length )
-				success = false;
-			else
+			try
 			{
-				for ( int i=0; i<mVertices.Length; i++ )
+				int numVertices = reader.ReadInt32();
+				if ( numVertices != mVertices.Length )
+					success = false;
+				else
 				{
-					int numVertexValues = reader.ReadInt32();
-					if ( numVertexValues != numCoefficients )
+					for ( int i=0; i<mVertices.Length; i++ )
 					{
-						success = false;
-						break;
+						int numVertexValues = reader.ReadInt32();
+						if ( numVertexValues != numCoefficients )
+						{
+							success = false;
+							break;
+						}
+						// Vertices read before a mismatch keep their new coefficients; later ones are
+						// left as they were.
+						mVertices[i].Coefficients = new float[numVertexValues];
+						for ( int j=0; j<mVertices[i].Coefficients.Length; j++ )
+							mVertices[i].Coefficients[j] = reader.ReadSingle();
 					}
-					// Vertices read before a mismatch keep their new coefficients; later ones are
-					// left as they were.
-					mVertices[i].Coefficients = new float[numVertexValues];
-					for ( int j=0; j<mVertices[i].Coefficients.Length; j++ )
-						mVertices[i].Coefficients[j] = reader.ReadSingle();
 				}
 			}
-
-			reader.Close();
-			fileStream.Close();
+			catch ( EndOfStreamException )
+			{
+				// A file that ends early is refused like one of another size.
+				success = false;
+			}
+			finally
+			{
+				reader.Close();
+				fileStream.Close();
+			}
 			
 			if ( success )
 				System.Console.WriteLine( "success!" );

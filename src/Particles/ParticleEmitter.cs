@@ -31,6 +31,8 @@ namespace DaltaVia.Particles
   public class ParticleEmitter
   {
     System.Random mRandObj;
+    // Seeds each emitter's own generator, so emitters made within one clock tick differ.
+    static System.Random mSeeds = new System.Random();
     private ArrayList mParticles = null;
 
     public ArrayList List { get { return mParticles; } }
@@ -92,9 +94,7 @@ namespace DaltaVia.Particles
                               float fadeOutPercent,
                              float size, Color color, string texture, int nrRepeats)
     {
-        // A new Random is seeded from the clock. Emitters created within the same tick can get
-        // identical sequences.
-        mRandObj = new System.Random();
+        mRandObj = new System.Random(mSeeds.Next());
         mTexture = TextureManager.GetInstance(framework).LoadTexture(device, texture);
 
         // One vertex per particle. The renderer fills it every frame, so it must hold exactly

@@ -41,21 +41,27 @@ namespace DaltaVia.Particles
       XmlTextReader reader = new XmlTextReader(fileName);
       reader.XmlResolver = null;
 
-      while (reader.Read())
+      try
       {
-        XmlNodeType nType = reader.NodeType;
-        if (nType == XmlNodeType.Element)
+        while (reader.Read())
         {
-          switch (reader.Name)
+          XmlNodeType nType = reader.NodeType;
+          if (nType == XmlNodeType.Element)
           {
-            case "particleEmitter":
-              ReadEmitter(reader);
-              break;
+            switch (reader.Name)
+            {
+              case "particleEmitter":
+                ReadEmitter(reader);
+                break;
+            }
           }
         }
       }
-      reader.Close();
-      reader = null;
+      finally
+      {
+        reader.Close();
+        reader = null;
+      }
     }
     /// <summary>
     /// Reads the children of a particleEmitter element into the fields; the colour channels are

@@ -116,31 +116,34 @@ namespace DaltaVia.Particles
             reader.XmlResolver = null;
 
             // read node by node
-            while (reader.Read())
+            try
             {
-                switch (reader.NodeType)
+                while (reader.Read())
                 {
-                    // do we have an element node?
-                    case XmlNodeType.Element:
-                        switch (reader.Name)
-                        {
-                            // is it an emitter node?
-                            // if so, read the emitter
-                            case "emitter":
-                                // ReadEmitter advances the same reader past the emitter's end tag,
-                                // so the outer loop resumes at the next sibling.
-                                ReadEmitter(reader);
-                                break;
-                        }
-                        break;
+                    switch (reader.NodeType)
+                    {
+                        // do we have an element node?
+                        case XmlNodeType.Element:
+                            switch (reader.Name)
+                            {
+                                // is it an emitter node?
+                                // if so, read the emitter
+                                case "emitter":
+                                    // ReadEmitter advances the same reader past the emitter's end tag,
+                                    // so the outer loop resumes at the next sibling.
+                                    ReadEmitter(reader);
+                                    break;
+                            }
+                            break;
+                    }
                 }
             }
-            // If parsing throws, this line is skipped and the file handle stays open until the
-            // reader is collected.
-            reader.Close();
-
-            // get the garbage collector to recover the reader
-            reader = null;
+            finally
+            {
+                reader.Close();
+                // get the garbage collector to recover the reader
+                reader = null;
+            }
         }
 
         /// <summary>

@@ -144,72 +144,77 @@ namespace DaltaVia.Skydome
 			// element it sits in. Nesting and the root element are never checked, so a known name
 			// is read at any depth.
 			string name = "";
-			while(xmlOptions.Read())
+			try
 			{
-				switch(xmlOptions.NodeType)
+				while(xmlOptions.Read())
 				{
-					case System.Xml.XmlNodeType.Element :
-                        name = xmlOptions.Name;
-						break;
-					// Only plain Text nodes are read. CDATA content and the Whitespace nodes left
-					// by indented output fall through to default and are ignored.
-					case System.Xml.XmlNodeType.Text : 
-						// Unknown names are skipped. If an element appears twice, the last value
-						// wins. An empty or missing element produces no Text node, so that field
-						// keeps its previous value, which is null or 0 when loading from the
-						// constructor.
-						switch(name)
-						{
-                            case cSkydomeMap:
-                                mSkydomeMap = xmlOptions.Value;
-                                break;
-                            case cSunMap:
-                                mSunMap = xmlOptions.Value;
-                                break;
-                            case cSunMask:
-                                mSunMask = xmlOptions.Value;
-                                break;
-                            case cMoonTexture:
-                                mMoonTexture = xmlOptions.Value;
-                                break;
-                            case cNightSkyTexture:
-                                mNightSkyTexture = xmlOptions.Value;
-                                break;
-                            case cSkydomeRadius:
-                                // XmlConvert ignores the current culture and expects "1.5", not
-                                // "1,5". A malformed number throws FormatException.
-                                mSkydomeRadius = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
-                                break;
-                            case cSkydomeHeightScale:
-                                mSkydomeHeightScale = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
-                                break;
-                            case cSkydomeSegments:
-                                mSkydomeSegments = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
-                                break;
-                            case cSkydomeRings:
-                                mSkydomeRings = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
-                                break;
-                            case cSunSize:
-                                mSunSize = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
-                                break;
-                            case cDayLenght:
-                                mDayLenght = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
-                                break;
-                            case cNightLenght:
-                                mNightLenght = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
-                                break;
-                            case cCubeMapResolution:
-                                mCubeMapResolution = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
-                                break;
-						}
-						break;
-					default :
-						break;
+					switch(xmlOptions.NodeType)
+					{
+						case System.Xml.XmlNodeType.Element :
+                            name = xmlOptions.Name;
+							break;
+						// Only plain Text nodes are read. CDATA content and the Whitespace nodes left
+						// by indented output fall through to default and are ignored.
+						case System.Xml.XmlNodeType.Text : 
+							// Unknown names are skipped. If an element appears twice, the last value
+							// wins. An empty or missing element produces no Text node, so that field
+							// keeps its previous value, which is null or 0 when loading from the
+							// constructor.
+							switch(name)
+							{
+                                case cSkydomeMap:
+                                    mSkydomeMap = xmlOptions.Value;
+                                    break;
+                                case cSunMap:
+                                    mSunMap = xmlOptions.Value;
+                                    break;
+                                case cSunMask:
+                                    mSunMask = xmlOptions.Value;
+                                    break;
+                                case cMoonTexture:
+                                    mMoonTexture = xmlOptions.Value;
+                                    break;
+                                case cNightSkyTexture:
+                                    mNightSkyTexture = xmlOptions.Value;
+                                    break;
+                                case cSkydomeRadius:
+                                    // XmlConvert ignores the current culture and expects "1.5", not
+                                    // "1,5". A malformed number throws FormatException.
+                                    mSkydomeRadius = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
+                                    break;
+                                case cSkydomeHeightScale:
+                                    mSkydomeHeightScale = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
+                                    break;
+                                case cSkydomeSegments:
+                                    mSkydomeSegments = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
+                                    break;
+                                case cSkydomeRings:
+                                    mSkydomeRings = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
+                                    break;
+                                case cSunSize:
+                                    mSunSize = System.Xml.XmlConvert.ToDouble(xmlOptions.Value);
+                                    break;
+                                case cDayLenght:
+                                    mDayLenght = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
+                                    break;
+                                case cNightLenght:
+                                    mNightLenght = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
+                                    break;
+                                case cCubeMapResolution:
+                                    mCubeMapResolution = System.Xml.XmlConvert.ToInt32(xmlOptions.Value);
+                                    break;
+							}
+							break;
+						default :
+							break;
+					}
 				}
 			}
-
-			xmlOptions.Close();
-			xmlOptions = null;
+			finally
+			{
+				xmlOptions.Close();
+				xmlOptions = null;
+			}
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ namespace DaltaVia.Terrain
             // Only square images are accepted. The data stays unchanged when this returns false.
             if (b.Height != b.Width)
             {
+                b.Dispose();
                 return false;
             }
 
@@ -40,6 +41,7 @@ namespace DaltaVia.Terrain
                     mData[y * mSize + x] = b.GetPixel(x, y).R;
                 }
             }
+            b.Dispose();
             return true;
         }
 

@@ -347,30 +347,36 @@ namespace DaltaVia.Terrain
             // With no resolver, external DTDs and entities are not fetched while parsing.
             reader.XmlResolver = null;
             // read xml tree
-            while (reader.Read())
+            try
             {
-                // get node type and do something according to this
-                XmlNodeType NodeType = reader.NodeType;
-                if (NodeType == XmlNodeType.Element) 
+                while (reader.Read())
                 {
-                    // After a section reader returns, the reader is past that section's end
-                    // element. Its children are therefore never seen here as top-level elements.
-                    switch (String.IsInterned(reader.Name)) 
+                    // get node type and do something according to this
+                    XmlNodeType NodeType = reader.NodeType;
+                    if (NodeType == XmlNodeType.Element) 
                     {
-                        case cHeightMap:
-                            ReadHeightMap(reader);
-                            break;
-                        case cPRT:
-                            ReadPRT(reader);
-                            break;
-                        case cTextures:
-                            ReadTextures(reader);
-                            break;                            
+                        // After a section reader returns, the reader is past that section's end
+                        // element. Its children are therefore never seen here as top-level elements.
+                        switch (String.IsInterned(reader.Name)) 
+                        {
+                            case cHeightMap:
+                                ReadHeightMap(reader);
+                                break;
+                            case cPRT:
+                                ReadPRT(reader);
+                                break;
+                            case cTextures:
+                                ReadTextures(reader);
+                                break;                            
+                        }
                     }
                 }
             }
-            reader.Close();
-            reader = null;
+            finally
+            {
+                reader.Close();
+                reader = null;
+            }
         }
         #endregion
 

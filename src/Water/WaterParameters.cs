@@ -293,29 +293,35 @@ namespace DaltaVia.Water
 			// With no resolver, external DTDs and entities named in the file are not fetched.
 			reader.XmlResolver = null;
 
-			while (reader.Read())
+			try
 			{
-				XmlNodeType nodeType = reader.NodeType;
-				switch (nodeType)
+				while (reader.Read())
 				{
-					case XmlNodeType.Element:
-						// Only the general and appearance sections are read; the root and other
-						// elements are passed over, and fields whose elements are missing keep
-						// their default values of zero or null.
-						switch (String.Intern(reader.Name))
-						{
-							case cGeneral:
-								ReadGeneral(reader);
-								break;
-							case cAppearance:
-								ReadAppearance(reader);
-								break;
-						}
-						break;
+					XmlNodeType nodeType = reader.NodeType;
+					switch (nodeType)
+					{
+						case XmlNodeType.Element:
+							// Only the general and appearance sections are read; the root and other
+							// elements are passed over, and fields whose elements are missing keep
+							// their default values of zero or null.
+							switch (String.Intern(reader.Name))
+							{
+								case cGeneral:
+									ReadGeneral(reader);
+									break;
+								case cAppearance:
+									ReadAppearance(reader);
+									break;
+							}
+							break;
+					}
 				}
 			}
-			reader.Close();
-			reader = null;
+			finally
+			{
+				reader.Close();
+				reader = null;
+			}
 		}
 
 		public void SaveToFile(string fileName)

@@ -156,7 +156,7 @@ namespace DaltaVia
 						// Once a device already exists, a new renderer missed its create event, so
 						// it is handed the device and the environment is reset to fire the reset
 						// events again.
-						if (mGameState != 0)
+						if (mGameState != GameStates.None)
 						{
 							mGameRenderer.UseCreatedDevice(mFramework.Device);
 							mFramework.Reset3DEnvironment();
@@ -173,7 +173,7 @@ namespace DaltaVia
 							mGameRenderer = null;
 						}
 						mMainMenu = new MainMenu(mFramework, this);
-						if (mGameState != 0)
+						if (mGameState != GameStates.None)
 						{
 							mMainMenu.UseCreatedDevice(mFramework.Device);
 							mFramework.Reset3DEnvironment();

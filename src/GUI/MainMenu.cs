@@ -126,9 +126,9 @@ namespace DaltaVia.GUI
 			mMainEntries.SetSize(desc.Width, desc.Height);
 
 			// Campaign
-			mMainEntries.GetControl(1).SetLocation(0, 0);
+			mMainEntries.GetControl((int)MenuEntries.Campaign).SetLocation(0, 0);
 			// This repeats the size given to the Campaign button in DeviceUserInit.
-			mMainEntries.GetControl(1).SetSize(100, 25);
+			mMainEntries.GetControl((int)MenuEntries.Campaign).SetSize(100, 25);
 		}
 
 		protected override void OnDestroyDevice(object sender, EventArgs e)

@@ -62,7 +62,7 @@ namespace DaltaVia.Game
             int trisRendered = 0;
 
             mBloomEffect.Technique = technique;
-            int numPass = mBloomEffect.Begin(0);
+            int numPass = mBloomEffect.Begin(FX.None);
             for (int i = 0; i < numPass; i++)
             {
                 mBloomEffect.BeginPass(i);

@@ -73,7 +73,7 @@ namespace DaltaVia.Objects
         obj.ModelData = mgr.LoadModel(mDevice, mModelPath, modelFile);
 
         obj.Attributes = new ObjectAttributes();
-        ShaderFlags flags = 0;
+        ShaderFlags flags = ShaderFlags.None;
         EffectManager eMgr = EffectManager.GetInstance(mFramework);
         obj.RenderEffect = eMgr.CreateEffect(mDevice, "Objects/gouraud.fx", null, flags);
 
@@ -169,7 +169,7 @@ namespace DaltaVia.Objects
           {
             obj.RenderEffect.SetValue("baseTexture", obj.ModelData.MeshTextures[j]);
 
-            int nrPasses = obj.RenderEffect.Begin(0);
+            int nrPasses = obj.RenderEffect.Begin(FX.None);
             for (int pass = 0; pass < nrPasses; pass++)
             {
               obj.RenderEffect.BeginPass(pass);
@@ -262,7 +262,7 @@ namespace DaltaVia.Objects
             for (int j = 0; j < obj.ModelData.MeshMaterials.Length; j++)
             {
                 obj.RenderEffect.SetValue("baseTexture", obj.ModelData.MeshTextures[j]);
-                int nrPasses = obj.RenderEffect.Begin(0);
+                int nrPasses = obj.RenderEffect.Begin(FX.None);
                 for (int pass = 0; pass < nrPasses; pass++)
                 {
                     obj.RenderEffect.BeginPass(pass);

@@ -442,7 +442,7 @@ namespace DaltaVia.Skydome
         {
 
             mVertexBuffer = new VertexBuffer(typeof(SkydomeVertex),
-                mNumVertices, mDevice, Usage.WriteOnly, 0, Pool.Managed);
+                mNumVertices, mDevice, Usage.WriteOnly, VertexFormats.None, Pool.Managed);
 
             mIndexBuffer = new IndexBuffer(typeof(int),
                 mNumIndices, mDevice, Usage.WriteOnly, Pool.Managed);
@@ -451,7 +451,7 @@ namespace DaltaVia.Skydome
             mIndexBuffer.SetData(mIndices, 0, LockFlags.None);
 
             mSunVertexBuffer = new VertexBuffer(typeof(SunVertex), 
-                mNumSunVertices, mDevice, Usage.WriteOnly, 0, Pool.Managed);
+                mNumSunVertices, mDevice, Usage.WriteOnly, VertexFormats.None, Pool.Managed);
 
             mSunVertexBuffer.SetData(mSunVertices, 0, LockFlags.None);
       
@@ -719,7 +719,7 @@ namespace DaltaVia.Skydome
             mEffect.SetValue("timeOfDay", mTimeOfDay);
             mEffect.SetValue("AlbedoTexture", mSkydomeMap); //Albedo map
 
-            int numPass = mEffect.Begin(0);
+            int numPass = mEffect.Begin(FX.None);
 
             for (int i = 0; i < numPass; i++)
             {
@@ -750,7 +750,7 @@ namespace DaltaVia.Skydome
                 mEffect.SetValue("SunMask", mSunMask);
                 mEffect.SetValue("sunColor", mSunColor);
 
-                numPass = mEffect.Begin(0);
+                numPass = mEffect.Begin(FX.None);
 
                 for (int i = 0; i < numPass; i++)
                 {

@@ -402,7 +402,7 @@ namespace DaltaVia.Terrain
 			macro[1].Definition = String.Format("{0}", mShadowMapResolution);
 			macro[2].Name = "SHADOWEPSILON";
 			macro[2].Definition = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", mShadowMapOffset);
-			ShaderFlags flags = (ShaderFlags)0;
+			ShaderFlags flags = ShaderFlags.None;
 			
 			mSimpleEffect = EffectManager.GetInstance(mFramework).CreateEffect(mDevice, "Terrain/Terrain.fx", null, flags);
 			mPRTEffect = EffectManager.GetInstance(mFramework).CreateEffect(device, "PRT/PRTTerrain.fx", macro, flags);
@@ -814,7 +814,7 @@ namespace DaltaVia.Terrain
                 if (mTerrainTiles[t].IsVisible || noCulling)
                 {
                     device.SetStreamSource(0, mTerrainTiles[t].TileStdVertexBuffer, 0);
-                    int numPass = mSimpleEffect.Begin(0);
+                    int numPass = mSimpleEffect.Begin(FX.None);
                     for (int j = 0; j < numPass; j++)
                     {
                         mSimpleEffect.BeginPass(j);
@@ -854,7 +854,7 @@ namespace DaltaVia.Terrain
 					device.SetStreamSource(0, mTerrainTiles[t].TileStdVertexBuffer, 0);
 					device.SetStreamSource(1, mTerrainTiles[t].TilePRTVertexBuffer, 0, mTilePRTVertexSize);					
 					
-					int numPass = mPRTEffect.Begin(0);
+					int numPass = mPRTEffect.Begin(FX.None);
 					for(int j = 0; j < numPass; j++)
 					{
 						mPRTEffect.BeginPass(j);
@@ -1019,7 +1019,7 @@ namespace DaltaVia.Terrain
 					device.SetStreamSource(0, mTerrainTiles[t].TileStdVertexBuffer, 0);
 					device.SetStreamSource(1, mTerrainTiles[t].TilePRTVertexBuffer, 0, mTilePRTVertexSize);					
 					
-					int numPass = mPRTEffect.Begin(0);
+					int numPass = mPRTEffect.Begin(FX.None);
 					for(int j = 0; j < numPass; j++)
 					{
 						mPRTEffect.BeginPass(j);
@@ -1054,7 +1054,7 @@ namespace DaltaVia.Terrain
 			for(int t = 0; t < mTerrainTiles.Length; t++)
 			{
 				device.SetStreamSource(0, mTerrainTiles[t].TileStdVertexBuffer, 0);
-				int numPass = mSimpleEffect.Begin(0);
+				int numPass = mSimpleEffect.Begin(FX.None);
 				for(int j = 0; j < numPass; j++)
 				{
 					mSimpleEffect.BeginPass(j);

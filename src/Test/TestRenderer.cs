@@ -41,7 +41,7 @@ namespace DaltaVia.Test
 			VertexBuffer vb = (VertexBuffer)sender;
             // Offset 0 and size 0 lock the whole buffer; the stream must be released by Unlock
             // before the buffer can be drawn.
-            GraphicsStream stm = vb.Lock(0, 0, 0);
+            GraphicsStream stm = vb.Lock(0, 0, LockFlags.None);
             // Transformed vertices are already in screen pixels, so no world, view or projection
             // matrix applies; Rhw 1.0 keeps the position as given.
             CustomVertex.TransformedColored[] verts = new CustomVertex.TransformedColored[3];
@@ -116,7 +116,7 @@ namespace DaltaVia.Test
             // Three vertices in the default pool, which gives one triangle; this pool is what
             // makes the refill on reset necessary.
             mVertexBuffer = new VertexBuffer(typeof (CustomVertex.TransformedColored),
-                3, dev, 0, CustomVertex.TransformedColored.Format, Pool.Default);
+                3, dev, Usage.None, CustomVertex.TransformedColored.Format, Pool.Default);
 
             // The Created handler refills the vertex data whenever the buffer raises that event,
             // and the direct call below fills it on first creation.

@@ -225,7 +225,7 @@ namespace DaltaVia.Water
 		#region Everything related to the water itself
 		private void CreateVertexBuffer()
 		{
-			mVertexBuffer = new VertexBuffer(typeof(Vertex), (int)mNrVertices, mDevice, 0, VertexFormats.None, Pool.Managed);
+			mVertexBuffer = new VertexBuffer(typeof(Vertex), (int)mNrVertices, mDevice, Usage.None, VertexFormats.None, Pool.Managed);
 			mVertexBuffer.SetData(mVertices, 0, LockFlags.None);
 		}
 		private void CreateIndexBuffer()

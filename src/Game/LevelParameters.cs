@@ -19,7 +19,7 @@ namespace DaltaVia.Game
 		private float mDayLightMaxThetaDegree = 22.5f;
 		public float DayLightMaxTheta
 		{
-			get {return mDayLightMaxThetaDegree * 3.1415927f / 180f;}
+			get {return mDayLightMaxThetaDegree * (float)System.Math.PI / 180f;}
 		}
 		private float mDayLightLightFuncInRadius = 1f;
 		public float DayLightLightFuncInRadius
@@ -45,7 +45,7 @@ namespace DaltaVia.Game
 		private float mNightLightMaxThetaDegree = 22.5f;
 		public float NightLightMaxTheta
 		{
-			get {return mNightLightMaxThetaDegree * 3.1415927f / 180f;}
+			get {return mNightLightMaxThetaDegree * (float)System.Math.PI / 180f;}
 		}
 		private float mNightLightLightFuncInRadius = 0.1f;
 		public float NightLightLightFuncInRadius

@@ -268,7 +268,7 @@ namespace DaltaVia
 					framework.Initialize(false, false, false);
 					framework.CreateWindow("DaltaVia! - #Redux#");
 
-					framework.CreateDevice(0, true, 640, 480, DaltaVia as IDeviceCreation);
+					framework.CreateDevice(0, true, 640, 480, DaltaVia);
 
 					framework.MainLoop();
 				}

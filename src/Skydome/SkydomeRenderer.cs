@@ -128,26 +128,26 @@ namespace DaltaVia.Skydome
                 {
                     return new VertexElement[] {
                         new VertexElement(
-                        (short) 0, //Stream #
-                        (short) 0, //Offset/stride
-                        (DeclarationType) DeclarationType.Float3, //Data type
-                        (DeclarationMethod) DeclarationMethod.Default, //Processing method
-                        (DeclarationUsage) DeclarationUsage.Position, //Semantic
-                        (byte) 0), //Semantic usage index
+                        0, //Stream #
+                        0, //Offset/stride
+                        DeclarationType.Float3, //Data type
+                        DeclarationMethod.Default, //Processing method
+                        DeclarationUsage.Position, //Semantic
+                        0), //Semantic usage index
                         new VertexElement(
-                        (short) 0,
-                        (short) 12,
-                        (DeclarationType) DeclarationType.Float3, 
-                        (DeclarationMethod) DeclarationMethod.Default,
-                        (DeclarationUsage) DeclarationUsage.Normal, 
-                        (byte) 0), 
+                        0,
+                        12,
+                        DeclarationType.Float3, 
+                        DeclarationMethod.Default,
+                        DeclarationUsage.Normal, 
+                        0), 
                          new VertexElement(
-                        (short) 0,
-                        (short) 24, 
-                        (DeclarationType) DeclarationType.Float2, 
-                        (DeclarationMethod) DeclarationMethod.Default,
-                        (DeclarationUsage) DeclarationUsage.TextureCoordinate, 
-                        (byte) 0), 
+                        0,
+                        24, 
+                        DeclarationType.Float2, 
+                        DeclarationMethod.Default,
+                        DeclarationUsage.TextureCoordinate, 
+                        0), 
                         VertexElement.VertexDeclarationEnd
                     };
                 }
@@ -171,26 +171,26 @@ namespace DaltaVia.Skydome
                 {
                     return new VertexElement[] {
                         new VertexElement(
-                        (short) 0, //Stream #
-                        (short) 0, //Offset/stride
-                        (DeclarationType) DeclarationType.Float3, //Data type
-                        (DeclarationMethod) DeclarationMethod.Default, //Processing method
-                        (DeclarationUsage) DeclarationUsage.Position, //Semantic
-                        (byte) 0), //Semantic usage index
+                        0, //Stream #
+                        0, //Offset/stride
+                        DeclarationType.Float3, //Data type
+                        DeclarationMethod.Default, //Processing method
+                        DeclarationUsage.Position, //Semantic
+                        0), //Semantic usage index
                         new VertexElement(
-                        (short) 0,
-                        (short) 12, //offset
-                        (DeclarationType) DeclarationType.Float2, 
-                        (DeclarationMethod) DeclarationMethod.Default,
-                        (DeclarationUsage) DeclarationUsage.TextureCoordinate, 
-                        (byte) 0), //billboard info uses the TEXCOORD0 semantic
+                        0,
+                        12, //offset
+                        DeclarationType.Float2, 
+                        DeclarationMethod.Default,
+                        DeclarationUsage.TextureCoordinate, 
+                        0), //billboard info uses the TEXCOORD0 semantic
                         new VertexElement(
-                        (short) 0,
-                        (short) 20, 
-                        (DeclarationType) DeclarationType.Float2, 
-                        (DeclarationMethod) DeclarationMethod.Default,
-                        (DeclarationUsage) DeclarationUsage.TextureCoordinate, 
-                        (byte) 1), 
+                        0,
+                        20, 
+                        DeclarationType.Float2, 
+                        DeclarationMethod.Default,
+                        DeclarationUsage.TextureCoordinate, 
+                        1), 
                         VertexElement.VertexDeclarationEnd
                     };
                 }
@@ -230,10 +230,10 @@ namespace DaltaVia.Skydome
             // Pitch is positive below the dome's centre line, so the elevation that Atan gives is
             // negated: a horizon above the centre has a negative pitch. Update compares against
             // these as "greater than means below".
-            mSunFullBelowHorizonPitch = -(float)Math.Atan((double)(vector.Y / vector.X));
+            mSunFullBelowHorizonPitch = -(float)Math.Atan(vector.Y / vector.X);
             vector = new Vector3((float)mParameters.SkydomeRadius, height, 0.0f);
             vector = Vector3.Normalize(vector);
-            mSunCenterBelowHorizonPitch = -(float)Math.Atan((double)(vector.Y / vector.X));
+            mSunCenterBelowHorizonPitch = -(float)Math.Atan(vector.Y / vector.X);
             Console.WriteLine("SunFullBelowHorizonPitch: {0} SunCenterBelowHorizonPitch: {1}", 
                 mSunFullBelowHorizonPitch, mSunCenterBelowHorizonPitch);
             #endregion
@@ -669,11 +669,11 @@ namespace DaltaVia.Skydome
             }
 
             //Do the trig that will calculate where our sun is in this sky
-            float cosCurrentPitch = (float)Math.Cos((double)(currentPitch));
-            float sinCurrentPitch = (float)Math.Sin((double)(currentPitch));
+            float cosCurrentPitch = (float)Math.Cos(currentPitch);
+            float sinCurrentPitch = (float)Math.Sin(currentPitch);
 
-            float cosCurrentYaw = (float)Math.Cos((double)(currentYaw));
-            float sinCurrentYaw = (float)Math.Sin((double)(currentYaw));
+            float cosCurrentYaw = (float)Math.Cos(currentYaw);
+            float sinCurrentYaw = (float)Math.Sin(currentYaw);
 
             //This calculates our sun vector
             mSunVector.X = -cosCurrentPitch * sinCurrentYaw;

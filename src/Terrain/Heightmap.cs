@@ -74,8 +74,8 @@ namespace DaltaVia.Terrain
             yCoord = y - z0;
 
             // The divisor is always 1, so dx and dy are the fractional parts in [0, 1).
-            dx = xCoord / (x1 - (int)(x0));
-            dy = yCoord / (z1 - (int)(z0));
+            dx = xCoord / (x1 - x0);
+            dy = yCoord / (z1 - z0);
 
             // Splits the cell along its diagonal and interpolates across one of the two triangles.
             // At (0.25, 0.25) the upper-left triangle is used.

@@ -37,7 +37,7 @@ namespace DaltaVia.Terrain
 
 					return new VertexElement[]
 							   {
-								   new VertexElement(0, (short)0, DeclarationType.Float3, DeclarationMethod.Default,
+								   new VertexElement(0, 0, DeclarationType.Float3, DeclarationMethod.Default,
 													 DeclarationUsage.Position, 0),
 								   new VertexElement(0, offsetAfterPosition, DeclarationType.Float3,
 													 DeclarationMethod.Default, DeclarationUsage.Normal, 0),

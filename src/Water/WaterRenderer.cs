@@ -225,7 +225,7 @@ namespace DaltaVia.Water
 		#region Everything related to the water itself
 		private void CreateVertexBuffer()
 		{
-			mVertexBuffer = new VertexBuffer(typeof(Vertex), (int)mNrVertices, mDevice, Usage.None, VertexFormats.None, Pool.Managed);
+			mVertexBuffer = new VertexBuffer(typeof(Vertex), mNrVertices, mDevice, Usage.None, VertexFormats.None, Pool.Managed);
 			mVertexBuffer.SetData(mVertices, 0, LockFlags.None);
 		}
 		private void CreateIndexBuffer()
@@ -240,12 +240,12 @@ namespace DaltaVia.Water
 				{
 					// x is multiplied by Width here, so x picks the row and y the column, the
 					// reverse of the loop names.
-					mIndices[i] = (x) * (int)mParameters.Width + (y);
-					mIndices[i+1] = (x+1) * (int)mParameters.Width + (y);
-					mIndices[i+2] = (x+1) * (int)mParameters.Width + (y+1);
-					mIndices[i+3] = (x) * (int)mParameters.Width + (y+1);
-					mIndices[i+4] = (x) * (int)mParameters.Width + (y);
-					mIndices[i+5] = (x+1) * (int)mParameters.Width + (y+1);
+					mIndices[i] = (x) * mParameters.Width + (y);
+					mIndices[i+1] = (x+1) * mParameters.Width + (y);
+					mIndices[i+2] = (x+1) * mParameters.Width + (y+1);
+					mIndices[i+3] = (x) * mParameters.Width + (y+1);
+					mIndices[i+4] = (x) * mParameters.Width + (y);
+					mIndices[i+5] = (x+1) * mParameters.Width + (y+1);
 					i +=6;
 				}
 			}
@@ -374,9 +374,9 @@ namespace DaltaVia.Water
 				{
 					float t1 = GetNoise(k, j, intZ, fractZ);
 
-					mVertices[i].Position.X = (float)(x);
+					mVertices[i].Position.X = x;
 					mVertices[i].Position.Y = t1;
-					mVertices[i].Position.Z = (float)(z);
+					mVertices[i].Position.Z = z;
 					// The normal is reset to straight up before summing, because CalcVertexNormals
 					// adds to the existing normals rather than overwriting them.
 					mVertices[i].Normal.X = 0.0f;
@@ -400,7 +400,7 @@ namespace DaltaVia.Water
 					// At val 1 the height is exactly WaterHeight. At val 0 it is WaterHeight +
 					// noise/6 - 20; for example noise 60 gives WaterHeight - 10.
 					float height = val * mParameters.WaterHeight + (1-val) * (mParameters.WaterHeight + mVertices[i].Position.Y/6.0f - 20.0f);
-					mVertices[i].Position.Y = (float)height;
+					mVertices[i].Position.Y = height;
 					++i;
 				}
 			}

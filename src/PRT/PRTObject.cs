@@ -117,7 +117,7 @@ namespace DaltaVia.PRT
 			if ( ! Geometry.BoxBoundProbe( mFullBoundingBox.Min, mFullBoundingBox.Max, rayPosition, rayDirection ) )
 				return false;
 			
-			IntersectInformation hit = new IntersectInformation();
+			IntersectInformation hit;
 
 			for ( int subObjectNum = 0; subObjectNum<mNumSubObjects; subObjectNum++ )
 			{
@@ -131,13 +131,8 @@ namespace DaltaVia.PRT
 						Vector3 p0 = mVertices[ subObject.Indices[i] ].Position;
 						Vector3 p1 = mVertices[ subObject.Indices[i+1] ].Position;
 						Vector3 p2 = mVertices[ subObject.Indices[i+2] ].Position;
-		
-						Vector3 start = rayPosition;
-						Vector3 direction = rayDirection;
 
-						hit = new IntersectInformation();
-
-						if ( Geometry.IntersectTri( p0, p1, p2, start, direction, out hit ) )
+						if ( Geometry.IntersectTri( p0, p1, p2, rayPosition, rayDirection, out hit ) )
 							return true;
 					}
 				}

@@ -111,12 +111,10 @@ namespace DaltaVia.Test
 		/// <param name="device"></param>
 		public override void UseCreatedDevice(Device device)
 		{
-			Device dev = device as Device;
-
             // Three vertices in the default pool, which gives one triangle; this pool is what
             // makes the refill on reset necessary.
             mVertexBuffer = new VertexBuffer(typeof (CustomVertex.TransformedColored),
-                3, dev, Usage.None, CustomVertex.TransformedColored.Format, Pool.Default);
+                3, device, Usage.None, CustomVertex.TransformedColored.Format, Pool.Default);
 
             // The Created handler refills the vertex data whenever the buffer raises that event,
             // and the direct call below fills it on first creation.

@@ -467,12 +467,10 @@ namespace DaltaVia.Skydome
                 {
                     mRenderToEnvMap.Face((CubeMapFace)i, 0);
                     
-                    // This is a view matrix for one cube face. Its name notwithstanding, it is
-                    // passed as the view argument.
-                    Matrix matWorld = CreateMatCubeMapView((CubeMapFace)i);
+                    Matrix matView = CreateMatCubeMapView((CubeMapFace)i);
                 
                     // The sun is not drawn into the cube map.
-                    prims += this.RenderShared(this.mDevice, this.mMatCubeMapWorld, matWorld, this.mMatCubeMapProj, false);
+                    prims += this.RenderShared(this.mDevice, this.mMatCubeMapWorld, matView, this.mMatCubeMapProj, false);
                 }
             }
             mRenderToEnvMap.End(0);

@@ -372,7 +372,7 @@ namespace DaltaVia.Skydome
             // nextVertex walks the ring below, one full ring (SkydomeSegments) ahead of
             // vertexCount.
             int nextVertex = mParameters.SkydomeSegments;
-            int vertexCount2 = vertexCount;
+            int ringStart = vertexCount;
 
             mIndices = new int[mNumIndices];
 
@@ -380,7 +380,7 @@ namespace DaltaVia.Skydome
             {
                 // Keeps the first vertex of the current ring so the last quad can close the seam
                 // back onto it.
-                vertexCount2 = vertexCount;
+                ringStart = vertexCount;
 
                 for (int j = 0; j < mParameters.SkydomeSegments; j++)
                 {
@@ -390,10 +390,10 @@ namespace DaltaVia.Skydome
                     {
                         mIndices[indexCount] = nextVertex;
                         mIndices[indexCount + 1] = vertexCount;
-                        mIndices[indexCount + 2] = vertexCount2;
+                        mIndices[indexCount + 2] = ringStart;
                         mIndices[indexCount + 3] = nextVertex;
-                        mIndices[indexCount + 4] = vertexCount2;
-                        mIndices[indexCount + 5] = vertexCount2 + mParameters.SkydomeSegments;
+                        mIndices[indexCount + 4] = ringStart;
+                        mIndices[indexCount + 5] = ringStart + mParameters.SkydomeSegments;
                     }
                     else
                     {

@@ -979,7 +979,7 @@ namespace DaltaVia.Terrain
 			// begin RenderTerrain
 			Matrix viewProjMatrix = mMatWorld * mCamera.ViewMatrix * mCamera.ProjectionMatrix;
 			Matrix texGenMat = mMatWorld *  dirLight.MatLightViewProjection * dirLight.MatScaleBias;
-			Matrix mViewToLight = Matrix.Invert(mCamera.ViewMatrix) * dirLight.MatLightViewProjection;
+			Matrix viewToLight = Matrix.Invert(mCamera.ViewMatrix) * dirLight.MatLightViewProjection;
 			Matrix worldView = (mMatWorld * mCamera.ViewMatrix);
 			Matrix projection = mCamera.ProjectionMatrix;
 			Vector4 lightDir = new Vector4(dirLight.LightDirection.X,
@@ -989,7 +989,7 @@ namespace DaltaVia.Terrain
 			mPRTEffect.SetValue("matWorldView", worldView);
 			mPRTEffect.SetValue("matWorld", mMatWorld);
 			mPRTEffect.SetValue("matProj", projection);
-			mPRTEffect.SetValue("matViewToLightProj", mViewToLight);
+			mPRTEffect.SetValue("matViewToLightProj", viewToLight);
 			mPRTEffect.SetValue("lightDirection", lightDir);
 			mPRTEffect.Technique = "RenderWithPrtShadowMapped";
 

@@ -298,19 +298,19 @@ namespace DaltaVia.Water
 				up = iY - 1;
 			else
 				up = 0;
-			float mValue = 0;
+			float value = 0;
 
-			mValue += fX * fY * fZ * mNoise[iX, iY, iZ];
-			mValue += fX * (1 - fY) * fZ * mNoise[iX, up, iZ];
-			mValue += (1 - fX) * fY * fZ * mNoise[left, iY, iZ];
-			mValue += (1 - fX) * (1 - fY) * fZ * mNoise[left, up, iZ];
+			value += fX * fY * fZ * mNoise[iX, iY, iZ];
+			value += fX * (1 - fY) * fZ * mNoise[iX, up, iZ];
+			value += (1 - fX) * fY * fZ * mNoise[left, iY, iZ];
+			value += (1 - fX) * (1 - fY) * fZ * mNoise[left, up, iZ];
 
-			mValue += fX * fY * (1 - fZ) * mNoise[iX, iY, iZ1];
-			mValue += fX * (1 - fY) * (1 - fZ) * mNoise[iX, up, iZ1];
-			mValue += (1 - fX) * fY * (1 - fZ) * mNoise[left, iY, iZ1];
-			mValue += (1 - fX) * (1 - fY) * (1 - fZ) * mNoise[left, up, iZ1];
+			value += fX * fY * (1 - fZ) * mNoise[iX, iY, iZ1];
+			value += fX * (1 - fY) * (1 - fZ) * mNoise[iX, up, iZ1];
+			value += (1 - fX) * fY * (1 - fZ) * mNoise[left, iY, iZ1];
+			value += (1 - fX) * (1 - fY) * (1 - fZ) * mNoise[left, up, iZ1];
 
-			return mValue;
+			return value;
 		}
 		/// <summary>
 		/// Sums octaves at sizes size, size/2, ... down to 1, each weighted by its size, then
@@ -463,7 +463,7 @@ namespace DaltaVia.Water
 			device.VertexDeclaration = (mVertexDeclaration);
 
 			Matrix world = Matrix.Identity;
-			Matrix tmpMat = world * mCamera.ViewMatrix * mCamera.ProjectionMatrix;
+			Matrix matWorldViewProj = world * mCamera.ViewMatrix * mCamera.ProjectionMatrix;
 			Vector4 lightDirection = new Vector4(dirLight.LightDirection.X, dirLight.LightDirection.Y, dirLight.LightDirection.Z, 0.0f);
 			lightDirection.Normalize();
 			Vector4 diffuseColor = new Vector4(mParameters.DiffuseR, mParameters.DiffuseG, mParameters.DiffuseB, 1);
@@ -484,7 +484,7 @@ namespace DaltaVia.Water
 			{
 				mEffect.Technique = "RenderWithoutSunReflection";
 			}
-			mEffect.SetValue("matWorldViewProj", tmpMat);
+			mEffect.SetValue("matWorldViewProj", matWorldViewProj);
 			mEffect.SetValue("matWorld", world);
 			// The light direction is negated, so the shader receives a vector pointing toward the
 			// light.

@@ -93,11 +93,10 @@ namespace DaltaVia.Particles
       // stays 255, because additive blending makes black invisible.
       if (mLife < mStartLife * mFadeOutPercent)
       {
-        float col;
-        col = ((float)mStartColor.R * mLife / (mStartLife * mFadeOutPercent));
+        float r = ((float)mStartColor.R * mLife / (mStartLife * mFadeOutPercent));
         float g = ((float)mStartColor.G * mLife / (mStartLife * mFadeOutPercent));
         float b = ((float)mStartColor.B * mLife / (mStartLife * mFadeOutPercent));
-        mColor = Color.FromArgb(255, (int)(col), (int)(g), (int)(b));
+        mColor = Color.FromArgb(255, (int)(r), (int)(g), (int)(b));
       }
 
       mPosition.X += mVelocity.X * elapsedTime;

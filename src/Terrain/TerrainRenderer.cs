@@ -268,7 +268,7 @@ namespace DaltaVia.Terrain
         {
             mHeightTransition1.begin += increment;
             mHeightTransition1.end += increment;
-            bool END_255_issue = false;
+            bool limitReached = false;
 
             if (increment > 0)
             {
@@ -280,12 +280,12 @@ namespace DaltaVia.Terrain
                 if (mHeightTransition1.end > 255)
                 {
                     mHeightTransition1.end = 255;
-                    END_255_issue = true;
+                    limitReached = true;
                 }
 
                 // If clamping begin to 255 shrank the band below its original width while end
                 // stayed in range, the band is widened to start at 0.
-                if (!END_255_issue && (mHeightTransition1.end - mHeightTransition1.begin) < mHeightTransition1.diff)
+                if (!limitReached && (mHeightTransition1.end - mHeightTransition1.begin) < mHeightTransition1.diff)
                 {
                     mHeightTransition1.begin = 0;
                 }
@@ -295,7 +295,7 @@ namespace DaltaVia.Terrain
                 if (mHeightTransition1.begin < 0)
                 {
                     mHeightTransition1.begin = 0;
-                    END_255_issue = true;
+                    limitReached = true;
                 }
 
                 if (mHeightTransition1.end < 0)
@@ -305,7 +305,7 @@ namespace DaltaVia.Terrain
 
                 // Mirror of the upward case: when the band shrank without begin hitting 0, end is
                 // pushed to 255.
-                if (!END_255_issue && (mHeightTransition1.end - mHeightTransition1.begin) < mHeightTransition1.diff)
+                if (!limitReached && (mHeightTransition1.end - mHeightTransition1.begin) < mHeightTransition1.diff)
                 {
                     mHeightTransition1.end = 255;
                 }

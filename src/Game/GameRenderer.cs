@@ -185,7 +185,7 @@ namespace DaltaVia.Game
             // also pass some level params to the terrain for PRT and shadow map generation
             mTerrainRenderer.SHNumBands = mLevelParameters.PRTNumBands;
             mTerrainRenderer.ShadowMapResolution = mLevelParameters.ShadowMapSize;
-            mTerrainRenderer.ShadowMapOffet = mLevelParameters.ShadowMapOffset;
+            mTerrainRenderer.ShadowMapOffset = mLevelParameters.ShadowMapOffset;
 
             // create directional light
             Vector3 terrainDimensions = mTerrainRenderer.TerrainSize;

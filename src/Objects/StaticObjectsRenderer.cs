@@ -44,7 +44,7 @@ namespace DaltaVia.Objects
     }
 
     private float mShadowMapOffset = 0.00005f;
-    public float ShadowMapOffet
+    public float ShadowMapOffset
     {
         set { mShadowMapOffset = value; }
     }

@@ -182,7 +182,7 @@ namespace DaltaVia.Terrain
 			set { mShadowMapResolution = value; }
 		}
 
-		public float ShadowMapOffet
+		public float ShadowMapOffset
 		{
 			set { mShadowMapOffset = value; }
 		}
